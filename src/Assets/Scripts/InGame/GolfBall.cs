@@ -86,6 +86,15 @@ public class GolfBall : MonoBehaviour
 
     private int _lastSyncedShotDataIndex = -1;
 
+    //How a recorded shot ended (MatchData.ShotData.Event)
+    public enum EventType
+    {
+        NONE = 0,
+        HAS_HOLE = 1,
+        WATER = 2,
+        OUT_OF_BOUNDS = 3
+    }
+
     public delegate void OnLaunchedDelegate();
 
     public static OnLaunchedDelegate OnLaunched;

@@ -1,0 +1,314 @@
+using System;
+using UnityEngine;
+
+// The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
+// a generated terrain painted with a green (and a pond), the ball on the tee, the cup, a windmill and a wind FX spawner.
+public class HoleScene
+{
+    public const int Edge = 0, Fairway = 1, Rough = 2, Rock = 3, Green = 4, Water = 5, OutOfBounds = 6;
+
+    public GameScene Scene;
+    public GameData Data;
+    public CourseData Course;
+    public HoleData Hole;
+    public TerrainConfig Config;
+    public Terrain Terrain;
+    public GolfBall Ball;
+    public GolfHole Cup;
+    public Windmill Windmill;
+    public TerrainFXSpawner FXSpawner;
+    public bool TerrainCreated;
+
+    public int Seed = 123456;
+    public int Width = 12;
+    public int Height = 6;
+    public bool WithWater = true;
+    public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
+    public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
+
+    // Builds the scene and steps frames until the terrain is combined and the ball rests on the tee.
+    public static HoleScene Load(Action<HoleScene> configure = null)
+    {
+        HoleScene hole = new HoleScene();
+        if (configure != null)
+        {
+            configure(hole);
+        }
+        hole.Build();
+        Project.RunUntil(() => hole.TerrainCreated, 10f);
+        hole.PlaceCup();
+        Engine.Step(Project.FrameTime);
+        return hole;
+    }
+
+    private void Build()
+    {
+        Project.Setup();
+        Config = CreateConfig();
+
+        Data = ScriptableObject.CreateInstance<GameData>();
+        Data.BuildNumber = "1.0.0";
+        Course = ScriptableObject.CreateInstance<CourseData>();
+        Course.name = "Meadow";
+        Hole = ScriptableObject.CreateInstance<HoleData>();
+        Hole.name = "Meadow_1";
+        Hole.Scene = "Meadow_1";
+        Course.Holes = new[] { Hole };
+        Data.Courses = new[] { Course };
+        GameScene.CurrentCourse = Course;
+        GameScene.CurrentHole = Hole;
+        GameScene.HoleIndex = 0;
+        GameScene.SetCurrentScore(0);
+
+        GameObject sceneObject = new GameObject("GameScene");
+        sceneObject.SetActive(false);
+        Scene = sceneObject.AddComponent<GameScene>();
+        Scene.GameData = Data;
+        sceneObject.SetActive(true);
+
+        new GameObject("GameUI", typeof(GameUI));
+
+        GameObject sun = new GameObject("Sun");
+        sun.AddComponent<Light>().type = LightType.Directional;
+        sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
+
+        Terrain.OnTerrainCreated += OnTerrainCreated;
+        GameObject terrainObject = new GameObject("Terrain");
+        terrainObject.SetActive(false);
+        Terrain = terrainObject.AddComponent<Terrain>();
+        Terrain.TerrainConfig = Config;
+        Terrain.TileWidth = Width;
+        Terrain.TileHeight = Height;
+        Terrain.SeedNumber = Seed;
+        terrainObject.SetActive(true);
+        Paint();
+
+        Ball = CreateBall();
+
+        GameObject cup = new GameObject("Cup");
+        cup.SetActive(false);
+        SphereCollider trigger = cup.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        trigger.radius = 0.08f;
+        Cup = cup.AddComponent<GolfHole>();
+        GameObject flag = new GameObject("Flag");
+        flag.transform.SetParent(cup.transform, false);
+        Scene.Flag = flag;
+        cup.SetActive(true);
+
+        GameObject windmill = new GameObject("Windmill");
+        windmill.transform.position = new Vector3(-3f, 0f, 3f);
+        windmill.SetActive(false);
+        Windmill = windmill.AddComponent<Windmill>();
+        GameObject blades = new GameObject("Blades");
+        blades.transform.SetParent(windmill.transform, false);
+        Windmill.SpinTarget = blades.transform;
+        Windmill.CreakSound = "SFX_Windmill_Creak";
+        Windmill.SpinLoopSound = "SFX_Windmill_Loop";
+        windmill.SetActive(true);
+
+        GameObject fx = new GameObject("WindFX");
+        fx.SetActive(false);
+        FXSpawner = fx.AddComponent<TerrainFXSpawner>();
+        FXSpawner.Particles = fx.AddComponent<ParticleSystem>();
+        fx.SetActive(true);
+    }
+
+    private void OnTerrainCreated(Terrain terrain)
+    {
+        Terrain.OnTerrainCreated -= OnTerrainCreated;
+        TerrainCreated = true;
+    }
+
+    // What the level editor saved: a green round the cup and a pond between the tee and the green.
+    private void Paint()
+    {
+        foreach (TerrainBlock block in Terrain.GetComponentsInChildren<TerrainBlock>())
+        {
+            if (block.IsSplit || block.transform.parent != Terrain.transform)
+            {
+                continue;
+            }
+            float dx = block.BlockX + 0.5f - CupPosition.x, dz = block.BlockZ + 0.5f - CupPosition.z;
+            if (dx * dx + dz * dz < 2.5f)
+            {
+                block.TileIndex = Green;
+            }
+            else if (WithWater && block.BlockX >= 5 && block.BlockX <= 6 && block.BlockZ >= 1 && block.BlockZ <= 3)
+            {
+                block.TileIndex = Water;
+            }
+            else
+            {
+                continue;
+            }
+            block.UpdateSurface();
+        }
+    }
+
+    // The cup sits on the ground at its place, found on the combined hit meshes.
+    private void PlaceCup()
+    {
+        RaycastHit hit;
+        Vector3 pos = CupPosition;
+        if (Physics.Raycast(pos + Vector3.up * 20f, Vector3.down, out hit, 40f, 1 << Project.EditorOnly))
+        {
+            pos.y = hit.point.y;
+        }
+        Cup.transform.position = pos;
+    }
+
+    private GolfBall CreateBall()
+    {
+        GameObject ball = new GameObject("Ball");
+        ball.SetActive(false);
+        ball.transform.position = TeePosition + Vector3.up * 3f;
+        ball.transform.localScale = Vector3.one * 0.1f;
+        SphereCollider sphere = ball.AddComponent<SphereCollider>();
+        ball.AddComponent<Rigidbody>().drag = 0.05f;
+        MeshRenderer renderer = ball.AddComponent<MeshRenderer>();
+        GolfBall golfBall = ball.AddComponent<GolfBall>();
+        golfBall.Collider = sphere;
+        golfBall.Renderer = renderer;
+        GameObject highlighted = new GameObject("NonHighlightedBall");
+        highlighted.transform.SetParent(ball.transform, false);
+        golfBall.NonHighlightedBall = highlighted;
+        GameObject shadow = new GameObject("FakeShadow");
+        shadow.transform.SetParent(ball.transform, false);
+        golfBall.FakeShadow = shadow.transform;
+        golfBall.WaterShootFX = Particles("WaterShootFX");
+        golfBall.HitBallSound = "SFX_Hit";
+        golfBall.HitBallStrongSound = "SFX_Hit_Strong";
+        golfBall.HitBallWeakSound = "SFX_Hit_Weak";
+        golfBall.PuttSound = "SFX_Putt";
+        golfBall.PuttWeakSound = "SFX_Putt_Weak";
+        golfBall.BallRollSound = "SFX_Ball_Roll";
+        golfBall.TreePassSound = "SFX_Tree_Pass";
+        golfBall.BounceSound = "SFX_Bounce";
+        golfBall.PassThroughEnergyLoss = 0.3f;
+        golfBall.NightTimeMaterial = new Material();
+        ball.SetActive(true);
+        return golfBall;
+    }
+
+    // The terrain config prefab with its tiles, surfaces and block prefabs.
+    public static TerrainConfig CreateConfig()
+    {
+        GameObject configObject = Engine.Prefab("TerrainConfig");
+        TerrainConfig config = configObject.AddComponent<TerrainConfig>();
+        config.SourceTexture = new Texture2D(256, 256);
+        config.TextureSourceWidth = 256;
+        config.TextureSourceHeight = 256;
+        config.TileWidth = 64;
+        config.TerrainBlockPrefab = BlockPrefab(config, "TerrainBlock", Project.EditorOnly, true, true);
+        config.TerrainHitsCombinedPrefab = BlockPrefab(config, "TerrainHits", Project.EditorOnly, true, false);
+        config.TerrainWallsCombinedPrefab = BlockPrefab(config, "TerrainWalls", 0, true, true);
+        config.TerrainBlockCombinedPrefab = BlockPrefab(config, "TerrainMesh", 0, false, true);
+        config.ShadowMeshPrefab = MeshPrefab("ShadowMesh", 0);
+        config.CornerShadowMeshPrefab = MeshPrefab("CornerShadowMesh", 0);
+        config.TerrainShadowMenuReplacement = Engine.Prefab("TerrainShadowMenu", typeof(MeshRenderer));
+
+        MeshFilter greenFringe = MeshPrefab("GreenFringe", 0);
+        config.TerrainTiles.Add(Tile(TerrainTile.ETileType.Edge, 0, Surface("Edge", 0.5f, 0.6f)));
+        config.TerrainTiles.Add(Tile(TerrainTile.ETileType.Grass, 1, Surface("Fairway", 0.6f, 0.5f)));
+        SurfaceData rough = Surface("Rough", 0.9f, 0.3f);
+        rough.CanSpawnGrass = true;
+        rough.GrassParticles = Particles("GrassParticles");
+        rough.GrassParticles.startSize = 0.3f;
+        rough.GrassParticlesProbability = 0.5f;
+        rough.RollExtraFriction = 2f;
+        config.TerrainTiles.Add(Tile(TerrainTile.ETileType.Grass, 2, rough));
+        config.TerrainTiles.Add(Tile(TerrainTile.ETileType.Rock, 3, Surface("Rock", 0.5f, 0.7f)));
+        SurfaceData green = Surface("Green", 0.3f, 0.2f);
+        green.StickToSurface = true;
+        green.RestPriority = 2;
+        green.AllowsRiskyShot = false;
+        TerrainTile greenTile = Tile(TerrainTile.ETileType.CutGrass, 4, green);
+        greenTile.FringeMesh = greenFringe;
+        greenTile.FringeAgainst = new[] { TerrainTile.ETileType.Grass, TerrainTile.ETileType.None };
+        config.TerrainTiles.Add(greenTile);
+        SurfaceData water = Surface("Water", 0.5f, 0f);
+        water.ImpactSound = "SFX_Splash";
+        TerrainTile waterTile = Tile(TerrainTile.ETileType.Water, 5, water);
+        waterTile.Block = WaterBlockPrefab(config);
+        config.TerrainTiles.Add(waterTile);
+        config.TerrainTiles.Add(Tile(TerrainTile.ETileType.OutOfBounds, 6, Surface("OutOfBounds", 0.6f, 0.3f)));
+        return config;
+    }
+
+    private static TerrainTile Tile(TerrainTile.ETileType type, int index, SurfaceData surface)
+    {
+        return new TerrainTile { TileType = type, Index = index, SurfaceData = surface, FringeAgainst = new TerrainTile.ETileType[0] };
+    }
+
+    private static SurfaceData Surface(string name, float friction, float bounciness)
+    {
+        return new SurfaceData
+        {
+            Name = name,
+            Material = new PhysicMaterial(name) { dynamicFriction = friction, staticFriction = friction },
+            Bounciness = bounciness,
+            BounceAngleLoss = 0.3f,
+            RestPriority = 1,
+            AllowsRiskyShot = true,
+            ImpactSound = "SFX_Impact_" + name,
+            ShootSound = "SFX_Shoot_" + name,
+            ShootFX = Particles(name + "ShootFX"),
+            ImpactFX = Particles(name + "ImpactFX")
+        };
+    }
+
+    private static ParticleSystem Particles(string name)
+    {
+        return Engine.Prefab(name).AddComponent<ParticleSystem>();
+    }
+
+    private static MeshFilter MeshPrefab(string name, int layer)
+    {
+        GameObject go = Engine.Prefab(name);
+        go.layer = layer;
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<MeshFilter>();
+    }
+
+    private static TerrainBlock BlockPrefab(TerrainConfig config, string name, int layer, bool collider, bool renderer)
+    {
+        MeshFilter filter = MeshPrefab(name, layer);
+        TerrainBlock block = filter.gameObject.AddComponent<TerrainBlock>();
+        block.Config = config;
+        block.Filter = filter;
+        block.Renderer = renderer ? filter.GetComponent<Renderer>() : null;
+        block.MeshHits = collider ? filter.gameObject.AddComponent<MeshCollider>() : null;
+        return block;
+    }
+
+    private static WaterBlock WaterBlockPrefab(TerrainConfig config)
+    {
+        WaterBlock block = Engine.Prefab("WaterBlock").AddComponent<WaterBlock>();
+        block.UID = "Water";
+        block.Replacement = WaterReplacementPrefab(config, "Water");
+        block.Replacement.LowQualityVersion = WaterReplacementPrefab(config, "WaterLow").gameObject;
+        return block;
+    }
+
+    private static WaterBlockReplacement WaterReplacementPrefab(TerrainConfig config, string name)
+    {
+        GameObject root = Engine.Prefab(name);
+        WaterBlockReplacement water = root.AddComponent<WaterBlockReplacement>();
+        root.AddComponent<TerrainBlock>().Config = config;
+        water.Filter = Child(root, "Surface", Project.Water);
+        water.Filter.gameObject.AddComponent<MeshCollider>();
+        water.FringesFilter = Child(root, "Fringes", 0);
+        water.EdgesFilter = Child(root, "Edges", 0);
+        return water;
+    }
+
+    private static MeshFilter Child(GameObject parent, string name, int layer)
+    {
+        GameObject go = Engine.Prefab(name);
+        go.transform.SetParent(parent.transform, false);
+        go.layer = layer;
+        go.AddComponent<MeshRenderer>();
+        return go.AddComponent<MeshFilter>();
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for Dynamic Shadow Projector's ShadowTextureRenderer (NYAHOON GAMES plugin): renders nothing.
+using UnityEngine;
+
+namespace DynamicShadowProjector
+{
+    public class ShadowTextureRenderer : MonoBehaviour
+    {
+    }
+}

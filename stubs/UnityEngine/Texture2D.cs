@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.Texture2D (Unity's engine API): a blank texture of a given size.
+namespace UnityEngine
+{
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+}

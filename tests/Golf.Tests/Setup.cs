@@ -1,0 +1,18 @@
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game keep static state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest
+{
+    protected GameTest()
+    {
+        Project.Setup();
+        PlayerPrefs.DeleteAll();
+        Engine.Errors.Clear();
+        GameScene.InOnlineGame = false;
+        GameScene.WatchingReplay = false;
+        Multiplayer.CurrentMatch = null;
+    }
+}
