@@ -80,6 +80,7 @@ namespace UnityEngine
             RunCoroutines();
             Broadcast("LateUpdate");
             RunDestroys(scaled);
+            Input.EndFrame();
         }
 
         // Runs frames of deltaTime for the given number of seconds.

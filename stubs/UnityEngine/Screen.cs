@@ -6,5 +6,16 @@ namespace UnityEngine
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;
         public static float dpi { get; set; } = 160f;
+
+        public static Resolution currentResolution
+        {
+            get { return new Resolution { width = width, height = height }; }
+        }
+    }
+
+    public struct Resolution
+    {
+        public int width;
+        public int height;
     }
 }

@@ -1,0 +1,15 @@
+// Stand-in for Unity's legacy Standard Assets image effects (UnityStandardAssets.ImageEffects): they hold their settings and draw nothing.
+using UnityEngine;
+
+namespace UnityStandardAssets.ImageEffects
+{
+    public class DepthOfField : MonoBehaviour
+    {
+        public float aperture = 0.5f;
+    }
+
+    public class BlurOptimized : MonoBehaviour
+    {
+        public float blurSize = 3f;
+    }
+}
