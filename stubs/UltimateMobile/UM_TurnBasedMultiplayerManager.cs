@@ -30,6 +30,24 @@ public class UM_TurnBasedMultiplayerManager
         return match;
     }
 
+    // Matchmaking: joins another player's match that waits for an opponent (its first turn taken), else makes one that waits.
+    public UM_TBM_Match FindMatch()
+    {
+        UM_TBM_Match match = _matches.Find(m => m.Status == UM_TBM_MatchStatus.Matching && m.CurrentParticipant == null && m.LocalParticipant == null);
+        if (match == null)
+        {
+            return CreateMatch();
+        }
+        JoinMatch(match, LocalPlayerId, LocalPlayerName);
+        return match;
+    }
+
+    // The host starts the service afresh: no matches.
+    public void Clear()
+    {
+        _matches.Clear();
+    }
+
     // An opponent joins a waiting match, and plays next if nobody has the turn.
     public void JoinMatch(UM_TBM_Match match, string playerId, string displayName)
     {

@@ -230,6 +230,7 @@ public class MatchData
         Match = match;
 
         NumPlayers = match.Participants.Count;
+        _waitForOpponent = (NumPlayers == 1);
         for (int i = 0; i < match.Participants.Count; i++)
 		{
 			MatchPlayerData playerData = PlayerData[i];
@@ -347,7 +348,8 @@ public class MatchData
 			}
 
             // clear out any of the opponent's shots for this turn
-            PlayerData[_opponentPlayerIdx].Turns[i].Shots.Clear();
+            if (!WaitForOpponent)
+                PlayerData[_opponentPlayerIdx].Turns[i].Shots.Clear();
         }
 
         UpdateCurrentHoles();
