@@ -23,6 +23,7 @@ public class HoleScene
     public int Width = 12;
     public int Height = 6;
     public bool WithWater = true;
+    public float DetailHeight = 0.5f, DetailNoiseScalar = 0.1f; // 1.5, 0.3 raise rock mounds
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -80,6 +81,8 @@ public class HoleScene
         Terrain.TileWidth = Width;
         Terrain.TileHeight = Height;
         Terrain.SeedNumber = Seed;
+        Terrain.DetailHeight = DetailHeight;
+        Terrain.DetailNoiseScalar = DetailNoiseScalar;
         terrainObject.SetActive(true);
         Paint();
 

@@ -262,7 +262,7 @@ public class Terrain : MonoBehaviour
 		int[] baseTris = new int[126];
 		Vector2[] baseUVs = new Vector2[NUM_VERTS];
 
-		return CreateNewBlock(x, z, blocks, blockLocs, false, baseTris, baseUVs, -1, null);
+		return CreateNewBlock(x, z, blocks, blockLocs, false, baseTris, baseUVs, TerrainConfig.TerrainTiles.FindIndex(tile => tile.TileType == TerrainTile.ETileType.Rock), null);
 	}
 
 	private TerrainBlock CreateNewBlock(int x, int z, TerrainBlock[] blocks, Dictionary<IntPoint, TerrainBlock> blockLocs, bool doneFirst, int[] baseTris, Vector2[] baseUVs, int rockTile, List<int> grassTiles)
@@ -1438,7 +1438,7 @@ public class Terrain : MonoBehaviour
 									fringeVerts.Add(sideCenter + cross - pos);
 
 									ObjectHelper.AddQuadUVs(fringeUVs, 0, 0, 1, 1);
-									ObjectHelper.AddQuadTris(fringeTris, firstFringeIdx);
+									ObjectHelper.AddQuadTris(fringeTris, fringeVerts.Count - 4);
 								}
 							}
 
