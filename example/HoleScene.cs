@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
-// a generated terrain painted with a green (and a pond), the ball on the tee, the cup, a windmill and a wind FX spawner.
+// a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the ball on the tee, the cup,
+// a windmill and a wind FX spawner.
 public class HoleScene
 {
     public const int Edge = 0, Fairway = 1, Rough = 2, Rock = 3, Green = 4, Water = 5, OutOfBounds = 6;
@@ -23,6 +24,9 @@ public class HoleScene
     public int Width = 12;
     public int Height = 6;
     public bool WithWater = true;
+    public bool WithOutOfBounds; // the row at z 0..1 is an out-of-bounds tile
+    public bool WithTree;
+    public Vector3 TreePosition = new Vector3(3.5f, 0f, 2.5f);
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -37,6 +41,10 @@ public class HoleScene
         hole.Build();
         Project.RunUntil(() => hole.TerrainCreated, 10f);
         hole.PlaceCup();
+        if (hole.WithTree)
+        {
+            hole.PlantTree();
+        }
         Engine.Step(Project.FrameTime);
         return hole;
     }
@@ -138,6 +146,10 @@ public class HoleScene
             {
                 block.TileIndex = Water;
             }
+            else if (WithOutOfBounds && block.BlockZ == 0)
+            {
+                block.TileIndex = OutOfBounds;
+            }
             else
             {
                 continue;
@@ -156,6 +168,29 @@ public class HoleScene
             pos.y = hit.point.y;
         }
         Cup.transform.position = pos;
+    }
+
+    // A tree on the ground, left under the terrain by the combine: a "Tree"-layer trigger round its trunk and crown.
+    private void PlantTree()
+    {
+        RaycastHit hit;
+        Physics.Raycast(TreePosition + Vector3.up * 20f, Vector3.down, out hit, 40f, 1 << Project.EditorOnly);
+        GameObject tree = new GameObject("Tree");
+        tree.SetActive(false);
+        tree.layer = Project.Tree;
+        tree.transform.SetParent(Terrain.transform, false);
+        tree.transform.position = hit.point;
+        BoxCollider trigger = tree.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.center = new Vector3(0f, 1f, 0f);
+        trigger.size = new Vector3(0.8f, 2f, 0.8f);
+        TerrainProp prop = tree.AddComponent<TerrainProp>();
+        prop.MainMesh = new GameObject("TreeMesh", typeof(MeshRenderer));
+        prop.MainMesh.transform.SetParent(tree.transform, false);
+        prop.BounceSound = "SFX_Tree_Bounce";
+        prop.ImpactSound = "SFX_Tree_Leaves";
+        prop.PassTroughEnergyLossScalar = 0.5f;
+        tree.SetActive(true);
     }
 
     private GolfBall CreateBall()

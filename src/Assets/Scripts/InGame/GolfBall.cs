@@ -869,9 +869,9 @@ public class GolfBall : MonoBehaviour
             TerrainBlock collisionBlock = hits[i].collider.GetComponentInParent<TerrainBlock>();
             if (collisionBlock != null)
             {
-                if (terrain == null && _currentBlock != null)
+                if (terrain == null)
                 {
-                    terrain = _currentBlock.GetComponentInParent<Terrain>();
+                    terrain = collisionBlock.GetComponentInParent<Terrain>();
                 }
 
                 if (terrain != null)
@@ -964,6 +964,7 @@ public class GolfBall : MonoBehaviour
 
     public void RetakeLastShot()
     {
+        MovePosition(LastShot.BallPos.ToVector3() + new Vector3(0f, .015f, 0f));
         TerrainBlock[] blocks = FindObjectsOfType<TerrainBlock>();
         Terrain terrain = blocks.Length > 0 ? blocks[0].GetComponentInParent<Terrain>() : null;
         if (terrain != null)
@@ -978,7 +979,6 @@ public class GolfBall : MonoBehaviour
                 }
             }
         }
-        MovePosition(LastShot.BallPos.ToVector3() + new Vector3(0f, .015f, 0f));
         Launch(LastShot.Velocity.ToVector3(), LastShot.ActualStrength(), LastShot.IsPutting(), LastShot.IsRisky(), _isReplay);
     }
 
