@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
-// a generated terrain painted with a green (and a pond), the ball on the tee, the cup, a windmill and a wind FX spawner.
+// a generated terrain painted with a green (and a pond), the ball on the tee, the cup, a windmill and a wind FX spawner,
+// the player camera (with an intro spline if asked) and the game UI's tutorial panels.
 public class HoleScene
 {
     public const int Edge = 0, Fairway = 1, Rough = 2, Rock = 3, Green = 4, Water = 5, OutOfBounds = 6;
@@ -18,11 +19,16 @@ public class HoleScene
     public Windmill Windmill;
     public TerrainFXSpawner FXSpawner;
     public bool TerrainCreated;
+    public PlayerCamera Camera;
+    public TutorialUI Tutorial;
+    public TutorialUI SecondaryTutorial;
+    public SplineController Intro;
 
     public int Seed = 123456;
     public int Width = 12;
     public int Height = 6;
     public bool WithWater = true;
+    public bool WithIntroSpline;
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -66,7 +72,15 @@ public class HoleScene
         Scene.GameData = Data;
         sceneObject.SetActive(true);
 
-        new GameObject("GameUI", typeof(GameUI));
+        GameUI ui = new GameObject("GameUI", typeof(GameUI)).GetComponent<GameUI>();
+        ui.TutorialUI = Tutorial = Panel(ui, "TutorialUI");
+        ui.SecondaryTutorialUI = SecondaryTutorial = Panel(ui, "SecondaryTutorialUI");
+        Data.Tutorials = new TutorialData[8];
+        for (int i = 0; i < 8; i++)
+        {
+            TutorialData.TutorialType type = (TutorialData.TutorialType)i;
+            Data.Tutorials[i] = new TutorialData { Type = type, TextKey = "LOC_Tutorial_" + type };
+        }
 
         GameObject sun = new GameObject("Sun");
         sun.AddComponent<Light>().type = LightType.Directional;
@@ -112,6 +126,89 @@ public class HoleScene
         FXSpawner = fx.AddComponent<TerrainFXSpawner>();
         FXSpawner.Particles = fx.AddComponent<ParticleSystem>();
         fx.SetActive(true);
+
+        if (WithIntroSpline)
+        {
+            CreateIntro();
+        }
+        Camera = CreateCamera();
+    }
+
+    private static TutorialUI Panel(GameUI ui, string name)
+    {
+        GameObject panel = new GameObject(name);
+        panel.transform.SetParent(ui.transform, false);
+        TutorialUI tutorial = panel.AddComponent<TutorialUI>();
+        tutorial.Text = new GameObject("Text", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        tutorial.Text.transform.SetParent(panel.transform, false);
+        panel.SetActive(false);
+        return tutorial;
+    }
+
+    // The intro: from high over the cup, round to behind the tee.
+    private void CreateIntro()
+    {
+        GameObject target = new GameObject("CameraTarget", typeof(CameraTarget));
+        target.transform.position = TeePosition;
+        Intro = target.AddComponent<SplineController>();
+        Intro.Duration = 2f;
+        Intro.AllowFinalNodeLookAt = true;
+        Vector3[] points = { CupPosition + new Vector3(0f, 25f, 0f), new Vector3(6f, 15f, -8f), TeePosition + new Vector3(-10f, 10f, 0f) };
+        Intro.Nodes = new Transform[points.Length];
+        for (int i = 0; i < points.Length; i++)
+        {
+            Intro.Nodes[i] = new GameObject("Node" + i).transform;
+            Intro.Nodes[i].SetParent(target.transform, false);
+            Intro.Nodes[i].position = points[i];
+            Intro.Nodes[i].rotation = Quaternion.LookRotation(TeePosition - points[i]);
+        }
+    }
+
+    // The camera rig: a pivot on the ball turned towards the cup, the camera behind and above it, the prediction arc,
+    // the projectors (impact circle, arc shadow, touch ring) and the tuning curves.
+    private PlayerCamera CreateCamera()
+    {
+        GameObject rig = new GameObject("PlayerCamera");
+        rig.SetActive(false);
+        rig.transform.position = TeePosition;
+        rig.transform.rotation = Quaternion.Euler(45f, 90f, 0f);
+        PlayerCamera cam = rig.AddComponent<PlayerCamera>();
+        cam.Ball = Ball;
+        cam.LookTarget = new GameObject("LookTarget").transform;
+        cam.LookTarget.SetParent(rig.transform, false);
+        cam.CameraObj = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
+        cam.CameraObj.transform.SetParent(rig.transform, false);
+        cam.CameraObj.transform.localPosition = new Vector3(0f, 0f, -cam.IdleHeight);
+        cam.PredictionArc = new GameObject("PredictionArc", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        cam.PredictionArc.transform.SetParent(rig.transform, false);
+        cam.ImpactProjector = Projector(rig.transform, "ImpactProjector");
+        cam.TouchProjector = Projector(rig.transform, "TouchProjector");
+        cam.ArcLineShadowProjector = Projector(new GameObject("ArcLineShadow").transform, "ArcLineShadowProjector");
+        cam.AimAmountCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cam.AimAmountCurvePortrait = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cam.PullBackCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cam.ControllerAxisCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        cam.RiskyShotCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.5f, 0f), new Keyframe(1f, 1f));
+        cam.RiskyShotCircleCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.5f, 0.3f), new Keyframe(1f, 1f));
+        cam.PowerShotFadeCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f), new Keyframe(2f, 0f));
+        cam.BallReadySound = "SFX_Ball_Ready";
+        rig.SetActive(true);
+        // The ground plane that pinch pans are cast on.
+        GameObject look = new GameObject("LookTestPlane");
+        look.layer = Project.LookTest;
+        BoxCollider plane = look.AddComponent<BoxCollider>();
+        plane.isTrigger = true;
+        plane.size = new Vector3(200f, 0.01f, 200f);
+        return cam;
+    }
+
+    private static Projector Projector(Transform parent, string name)
+    {
+        Projector projector = new GameObject(name, typeof(Projector)).GetComponent<Projector>();
+        projector.transform.SetParent(parent, false);
+        projector.material = new Material();
+        projector.material.SetColor("_Color", Color.white);
+        return projector;
     }
 
     private void OnTerrainCreated(Terrain terrain)
@@ -223,6 +320,7 @@ public class HoleScene
         green.StickToSurface = true;
         green.RestPriority = 2;
         green.AllowsRiskyShot = false;
+        green.PitchMultiplier = 0f; // putts roll
         TerrainTile greenTile = Tile(TerrainTile.ETileType.CutGrass, 4, green);
         greenTile.FringeMesh = greenFringe;
         greenTile.FringeAgainst = new[] { TerrainTile.ETileType.Grass, TerrainTile.ETileType.None };
@@ -251,6 +349,8 @@ public class HoleScene
             BounceAngleLoss = 0.3f,
             RestPriority = 1,
             AllowsRiskyShot = true,
+            RiskyShotStrengthMultiplier = 1.2f,
+            RiskyShotInaccuracyMultiplier = 2f,
             ImpactSound = "SFX_Impact_" + name,
             ShootSound = "SFX_Shoot_" + name,
             ShootFX = Particles(name + "ShootFX"),

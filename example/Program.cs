@@ -20,6 +20,8 @@ public static class Program
 
     private static void RunHole(string[] args)
     {
+        // A returning player: the tutorials were passed before (kept in PlayerPrefs).
+        GameData.ShownAimTutorial = GameData.ShownRiskyTutorial = GameData.PassedCancelTutorial = true;
         HoleScene hole = HoleScene.Load();
         Rect bounds = hole.Terrain.GetBounds();
         Console.WriteLine("Terrain {0}x{1} seed {2}: bounds {3}", hole.Width, hole.Height, hole.Seed, bounds);
@@ -29,29 +31,35 @@ public static class Program
         }
         Console.WriteLine("Ball on the tee at {0}, block {1}", hole.Ball.transform.position, hole.Ball.CurrentBlock != null ? hole.Ball.CurrentBlock.name : "none");
 
-        float vx = args.Length > 1 ? float.Parse(args[1]) : 5f;
-        float vy = args.Length > 2 ? float.Parse(args[2]) : 4f;
-        Shoot(hole, "Into the pond", new Vector3(vx, vy, 0f), 0.8f);
-        float gx = args.Length > 3 ? float.Parse(args[3]) : 7f;
-        float gy = args.Length > 4 ? float.Parse(args[4]) : 5f;
-        Shoot(hole, "Onto the green", new Vector3(gx, gy, 0f), 0.9f);
+        float pond = args.Length > 1 ? float.Parse(args[1]) : 70f;
+        Shoot(hole, "Into the pond", new Vector3(0f, -pond, 0f));
+        float green = args.Length > 2 ? float.Parse(args[2]) : 100f;
+        Shoot(hole, "Onto the green", new Vector3(0f, -green, 0f));
+        // Turn to the cup: dragging right turns the view left, 179 degrees at the screen's edge.
         Vector3 toCup = hole.Cup.transform.position - hole.Ball.transform.position;
-        toCup.y = 0f;
-        Shoot(hole, "Putt", toCup.normalized * (toCup.magnitude * 2.5f + 0.4f), 0.5f, true);
+        float turn = Mathf.DeltaAngle(hole.Camera.transform.eulerAngles.y, Mathf.Atan2(toCup.x, toCup.z) * Mathf.Rad2Deg);
+        float putt = args.Length > 3 ? float.Parse(args[3]) : 35f;
+        Shoot(hole, "Putt", new Vector3(-turn / 179f * 0.5f * Screen.width, -putt, 0f));
     }
 
-    private static void Shoot(HoleScene hole, string title, Vector3 velocity, float strength, bool putt = false)
+    // A shot as the player plays it: a press on the ball, a pull back and a release.
+    private static void Shoot(HoleScene hole, string title, Vector3 pull)
     {
         GolfBall ball = hole.Ball;
         MasterAudio.PlayedSounds.Clear();
         int scoreBefore = GameScene.CurrentScore;
         bool holed = false;
         GameScene.OnHoleWon = (cup, secret) => holed = true;
-        Console.WriteLine("{0}: launch {1} from {2}", title, velocity, ball.transform.position);
-        ball.Launch(velocity, strength, putt, false, false);
-        GameScene.SetCurrentScore(GameScene.CurrentScore + 1);
-        Engine.Step(Project.FrameTime);
+        Console.WriteLine("{0}: press on the ball at {1}, drag {2}", title, Player.BallOnScreen(hole), pull);
+        Player.Press(Player.BallOnScreen(hole));
+        Player.Drag(pull, 0.5f);
+        LineRenderer line = hole.Camera.PredictionArc;
+        Console.WriteLine("  aiming at {0:F1} degrees: prediction line of {1} points to {2}", hole.Camera.transform.eulerAngles.y,
+            line.positionCount, line.GetPosition(line.positionCount - 1));
+        Player.Release();
+        Console.WriteLine("  launched at {0} from {1}", ball.GetComponent<Rigidbody>().velocity, ball.transform.position);
         Project.RunUntil(() => holed || ball.CanAim(), 20f);
+        Engine.Run(1f); // the camera settles on the ball
         Console.WriteLine("  rests at {0} on {1}; in hole: {2}; score {3} -> {4}", ball.transform.position,
             ball.CurrentBlock != null ? ball.CurrentBlock.name : "none", holed, scoreBefore, GameScene.CurrentScore);
         Console.WriteLine("  sounds: {0}", string.Join(", ", MasterAudio.PlayedSounds.Distinct()));

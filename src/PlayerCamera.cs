@@ -217,7 +217,7 @@ public class PlayerCamera : GameObjectExt
     {
         _doneInitialCamera = false;
         _passedAimBallTutorial = GameData.ShownAimTutorial;
-        _shownLookVertTutorial = _passedLookVertTutorial = _passedLookHorizTutorial = _passedLookFlagTutorial = _passedAimBallTutorial;
+        _shownLookVertTutorial = _passedLookVertTutorial = _passedLookHorizTutorial = _passedLookFlagTutorial = _passedShootBallTutorial = _passedAimBallTutorial;
         _passedRiskyTutorial = GameData.ShownRiskyTutorial;
         _shownRiskyTutorial = _passedRiskyTutorial;
         _showRiskyTutorial = _shownLookVertTutorial && !_shownRiskyTutorial;
@@ -836,7 +836,6 @@ public class PlayerCamera : GameObjectExt
             if (currentBlock != null) {
                 var terrain = currentBlock.GetComponentInParent<Terrain>();
                 if (terrain != null) {
-                    print("ok");
                     data = terrain.TerrainConfig.GetSurfaceDataFromIndex(currentBlock.TileIndex);
                 }
             }
@@ -972,7 +971,6 @@ public class PlayerCamera : GameObjectExt
             badPosition = true;
 
             float actualBallInaccuracy = BallEndInaccuracy * predictArcRatio;
-            print(hasPowerShot);
             if (hasPowerShot) {
                 Color powerShotColor = Color.Lerp(Color.white, PredictionArcPowerShotColor, topTouch);
                 PredictionArc.startColor = PredictionArcPowerShotColor;
@@ -1000,6 +998,7 @@ public class PlayerCamera : GameObjectExt
             Vector3 finalPos, focusPos;
             if (isPutt) {
                 PredictPutt(Ball.Transform.position, verticalOffset * strength * arcLinesRatio, useThisRatio, puttSnap, out finalPos, out focusPos);
+                PredictionArc.gameObject.SetActive(showPredictionArc);
             } else {
                 UpdateTrajectory(Ball.Transform.position, verticalOffset * strength * arcLinesRatio * 1.05f, useThisRatio, topTouch, out finalPos, out focusPos, false);
             }
@@ -1089,6 +1088,7 @@ public class PlayerCamera : GameObjectExt
 
                     if (showPredictionArc) {
                         if (!_passedShootBallTutorial) {
+                            _passedShootBallTutorial = true;
                             GameData.ShownAimTutorial = true;
                             GameUI.Instance.TutorialUI.CompleteTutorial(null);
                         }
@@ -1188,7 +1188,6 @@ public class PlayerCamera : GameObjectExt
 
         if (Ball.IsResting())
         {
-            print("touch");
             if (!this.TouchProjector.gameObject.activeSelf && !this._aimingBall && !Ball.IsOutOfBounds() && _passedLookFlagTutorial) {
                 MasterAudio.PlaySoundAndForget(BallReadySound);
             }
@@ -1348,7 +1347,6 @@ public class PlayerCamera : GameObjectExt
                 pos = hit.point + new Vector3(0f, 0.1f, 0f);
             }
             PredictionArc.SetPosition(i, pos);
-            print("1");
             time += inc;
         }
 

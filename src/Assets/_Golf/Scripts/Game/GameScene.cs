@@ -20,6 +20,8 @@ public class GameScene : MonoBehaviour
     public static CourseData CurrentCourse;
     public static HoleData CurrentHole;
 
+    public static bool InMultiplayerGame { get { return InPassAndPlay || InOnlineGame; } }
+
     // Strokes of the current hole (InGameView reads and writes this field directly).
     public static int _currentScore;
     public static int CurrentScore { get { return _currentScore; } }
@@ -28,6 +30,8 @@ public class GameScene : MonoBehaviour
     public static Action<GolfHole, HoleData> OnHoleWon;
     public static Action<GolfHole> OnHolePostWon;
     public static Action<int> OnScoreChanged;
+    // Raised when the hole is reset or retaken.
+    public static Action OnResetMap;
 
     public GameData GameData;
     public GameObject Flag;

@@ -8,6 +8,8 @@ public class GameUI : MonoBehaviour
     public static GameUI Instance;
 
     public float FadeDuration = 0.5f;
+    public TutorialUI TutorialUI;
+    public TutorialUI SecondaryTutorialUI; // the cancel-shot hint
 
     public bool IsFading { get; private set; }
 

@@ -8,4 +8,6 @@ public class HoleData : ScriptableObject
     public bool SecretFound;
     public bool Exists = true;
     public bool IsVisibleWhenHidden;
+    public float PitchScalar = 1f; // on launch pitch
+    public float InacurracyScalar = 1f; // on shot inaccuracy
 }

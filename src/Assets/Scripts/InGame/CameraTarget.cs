@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks where the hole's intro camera looks first; it may carry the intro's SplineController.
+public class CameraTarget : MonoBehaviour
+{
+}
