@@ -12,7 +12,12 @@ public abstract class GameTest
         PlayerPrefs.DeleteAll();
         Engine.Errors.Clear();
         GameScene.InOnlineGame = false;
+        GameScene.InPassAndPlay = false;
         GameScene.WatchingReplay = false;
+        GameScene.CurrentPlayerIdx = 0;
+        GameScene.NumPlayers = 1;
+        GameScene.HoleIndex = 0;
+        TimeHelper.Paused = false;
         Multiplayer.CurrentMatch = null;
     }
 }
