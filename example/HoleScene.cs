@@ -3,7 +3,8 @@ using UnityEngine;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
 // a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the ball on the tee, the cup,
-// a windmill and a wind FX spawner, the player camera (with an intro spline if asked) and the game UI's tutorial panels.
+// a windmill and a wind FX spawner, the player camera (with an intro spline if asked), the game UI (tutorial panels, popup),
+// an EventSystem and the in-game screen with its fields given objects (SceneFill).
 public class HoleScene
 {
     public const int Edge = 0, Fairway = 1, Rough = 2, Rock = 3, Green = 4, Water = 5, OutOfBounds = 6;
@@ -23,6 +24,8 @@ public class HoleScene
     public TutorialUI Tutorial;
     public TutorialUI SecondaryTutorial;
     public SplineController Intro;
+    public GameUI UI;
+    public InGameView View;
 
     public int Seed = 123456;
     public int Width = 12;
@@ -33,6 +36,7 @@ public class HoleScene
     public bool WithTree;
     public Vector3 TreePosition = new Vector3(3.5f, 0f, 2.5f);
     public bool WithIntroSpline;
+    public bool WithView = true; // the in-game screen
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -62,8 +66,22 @@ public class HoleScene
 
         Data = ScriptableObject.CreateInstance<GameData>();
         Data.BuildNumber = "1.0.0";
+        Data.CourseSelectorScene = "CourseSelector";
+        Data.ScoreText = new GameData.ScoreTerms[5];
+        string[] terms = { "Eagle", "Birdie", "Par", "Bogey", "DoubleBogey" };
+        for (int i = 0; i < terms.Length; i++)
+        {
+            Data.ScoreText[i] = new GameData.ScoreTerms { DiffFromPar = i - 2, Text = "LOC_Score_" + terms[i] };
+        }
         Course = ScriptableObject.CreateInstance<CourseData>();
         Course.name = "Meadow";
+        Course.Name = "LOC_Course_Meadow";
+        Course.Scene = "Meadow";
+        Course.ScoresLeaderboardID = "Meadow_Scores";
+        Course.TimesLeaderboardID = "Meadow_Times";
+        Course.TargetTimeGold = 60f;
+        Course.TargetTimeSilver = 90f;
+        Course.TargetTimeBronze = 120f;
         Hole = ScriptableObject.CreateInstance<HoleData>();
         Hole.name = "Meadow_1";
         Hole.Scene = "Meadow_1";
@@ -80,9 +98,11 @@ public class HoleScene
         Scene.GameData = Data;
         sceneObject.SetActive(true);
 
-        GameUI ui = new GameObject("GameUI", typeof(GameUI)).GetComponent<GameUI>();
+        GameUI ui = UI = new GameObject("GameUI", typeof(GameUI)).GetComponent<GameUI>();
         ui.TutorialUI = Tutorial = Panel(ui, "TutorialUI");
         ui.SecondaryTutorialUI = SecondaryTutorial = Panel(ui, "SecondaryTutorialUI");
+        SceneFill.Fill(ui);
+        ui.PopupUI.SetActive(false);
         Data.Tutorials = new TutorialData[8];
         for (int i = 0; i < 8; i++)
         {
@@ -142,6 +162,22 @@ public class HoleScene
             CreateIntro();
         }
         Camera = CreateCamera();
+
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        if (!WithView)
+        {
+            return;
+        }
+        GameObject screen = new GameObject("InGameView", typeof(RectTransform));
+        screen.SetActive(false);
+        View = screen.AddComponent<InGameView>();
+        SceneFill.Fill(View);
+        // Saved hidden in the scene: the view shows them when they apply.
+        foreach (GameObject hidden in new[] { View.SecretFoundUI, View.CheatUnlockedUI, View.ChampionshipButtonsGroup, View.MultiplayerButtonsGroup, View.WatchvideoUI })
+        {
+            hidden.SetActive(false);
+        }
+        screen.SetActive(true);
     }
 
     private static TutorialUI Panel(GameUI ui, string name)

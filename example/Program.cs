@@ -9,12 +9,18 @@ public static class Program
     public static int Main(string[] args)
     {
         string what = args.Length > 0 ? args[0] : "hole";
+        GameData.Language = "en"; // the player's choice, kept in PlayerPrefs
         if (what == "hole")
         {
             RunHole(args);
             return 0;
         }
-        Console.Error.WriteLine("usage: example [hole]");
+        if (what == "menu")
+        {
+            RunMenu();
+            return 0;
+        }
+        Console.Error.WriteLine("usage: example [hole|menu]");
         return 1;
     }
 
@@ -40,6 +46,41 @@ public static class Program
         float turn = Mathf.DeltaAngle(hole.Camera.transform.eulerAngles.y, Mathf.Atan2(toCup.x, toCup.z) * Mathf.Rad2Deg);
         float putt = args.Length > 3 ? float.Parse(args[3]) : 35f;
         Shoot(hole, "Putt", new Vector3(-turn / 179f * 0.5f * Screen.width, -putt, 0f));
+        Engine.Run(2f); // the win screen slides in
+        InGameView view = hole.View;
+        Console.WriteLine("In-game screen: '{0}', '{1}', score {2}; win screen: '{3}' '{4}' '{5}'", view.TitleText.text, view.ParText.text,
+            view.ScoreText.text, view.WinUIHeaderText.text, view.ScoreHeaderText.text, view.ScoreDiffText.text);
+    }
+
+    // The course map of a returning player who has made every hole of Meadow on par: the course labels, then a tap
+    // on the map opens Meadow's panel.
+    private static void RunMenu()
+    {
+        MenuScene menu = MenuScene.Load();
+        foreach (CourseData course in menu.Data.Courses)
+        {
+            foreach (HoleData hole in course.Holes)
+            {
+                hole.BestScore = course.name == "Meadow" ? hole.Par : 0;
+            }
+        }
+        PlayerData.Save();
+        menu = MenuScene.Load();
+        Engine.Run(1f);
+        Console.WriteLine("Course map, {0} stars:", menu.View.StarsText.text);
+        foreach (CourseUI3D label in UnityEngine.Object.FindObjectsOfType<CourseUI3D>())
+        {
+            Console.WriteLine("  '{0}' '{1}' at {2}", label.NameText.text, label.LocationText.text, label.RectTransform.anchoredPosition);
+        }
+        Input.SetMouseButton(0, true);
+        Engine.Step(Project.FrameTime);
+        Input.SetMouseButton(0, false);
+        Engine.Run(1f);
+        MapSelectorView view = menu.View;
+        Console.WriteLine("{0}: par {1} over {2} holes, free play stars {3}, championship '{4}' {5}, timed '{6}' {7} {8} {9} {10}",
+            MenuCamera.Instance.CurrentSelector.Course.name, view.ChampionshipParText.text, view.CourseInfoNumHolesText.text,
+            view.FreePlayStarsText.text, view.ChampionshipScoreText.text, view.ChampionshipStarsText.text, view.BestTimeText.text,
+            view.TargetTimeGoldText.text, view.TargetTimeSilverText.text, view.TargetTimeBronzeText.text, view.TimedModeStarsText.text);
     }
 
     // A shot as the player plays it: a press on the ball, a pull back and a release.
@@ -49,7 +90,8 @@ public static class Program
         MasterAudio.PlayedSounds.Clear();
         int scoreBefore = GameScene.CurrentScore;
         bool holed = false;
-        GameScene.OnHoleWon = (cup, secret) => holed = true;
+        Action<GolfHole, HoleData> onHoleWon = (cup, secret) => holed = true;
+        GameScene.OnHoleWon += onHoleWon;
         Console.WriteLine("{0}: press on the ball at {1}, drag {2}", title, Player.BallOnScreen(hole), pull);
         Player.Press(Player.BallOnScreen(hole));
         Player.Drag(pull, 0.5f);
@@ -63,5 +105,6 @@ public static class Program
         Console.WriteLine("  rests at {0} on {1}; in hole: {2}; score {3} -> {4}", ball.transform.position,
             ball.CurrentBlock != null ? ball.CurrentBlock.name : "none", holed, scoreBefore, GameScene.CurrentScore);
         Console.WriteLine("  sounds: {0}", string.Join(", ", MasterAudio.PlayedSounds.Distinct()));
+        GameScene.OnHoleWon -= onHoleWon;
     }
 }

@@ -318,7 +318,8 @@ public class GolfBallTests : GameTest
     [Fact]
     public void OnlineShotsAreRecordedAndReplayEndingInTheirEvent()
     {
-        HoleScene hole = HoleScene.Load(h => h.WithOutOfBounds = true);
+        // No in-game screen: it would end the turn and stop time on holing, and the replay here plays on in the same scene.
+        HoleScene hole = HoleScene.Load(h => { h.WithOutOfBounds = true; h.WithView = false; });
         GolfBall ball = hole.Ball;
         GameScene.InOnlineGame = true;
         Multiplayer.CurrentMatch = MatchData.Load(UM_TurnBasedMultiplayerManager.Instance.CreateMatch(new UM_TBM_Participant("player-2", "Player 2")));

@@ -13,6 +13,10 @@ public abstract class GameTest
         Engine.Errors.Clear();
         GameScene.InOnlineGame = false;
         GameScene.WatchingReplay = false;
+        GameScene.InPassAndPlay = false;
+        GameScene.CurrentPlayerIdx = 0;
+        GameScene.NumPlayers = 1;
+        GameScene.Players.ForEach(p => p.Reset());
         Multiplayer.CurrentMatch = null;
     }
 }

@@ -267,8 +267,8 @@ public class TerrainTests : GameTest
         HoleData missing = ScriptableObject.CreateInstance<HoleData>();
         missing.Exists = false;
         CourseData meadow = course("Meadow", 0, false, new[] { secret, missing });
-        CourseData hidden = course("Hidden", 1, true, new HoleData[1]);
-        CourseData forest = course("Forest", 2, false, new HoleData[1]);
+        CourseData hidden = course("Hidden", 1, true, new[] { ScriptableObject.CreateInstance<HoleData>() });
+        CourseData forest = course("Forest", 2, false, new[] { ScriptableObject.CreateInstance<HoleData>() });
         GameObject sceneObject = new GameObject("GameScene");
         sceneObject.SetActive(false);
         GameScene scene = sceneObject.AddComponent<GameScene>();

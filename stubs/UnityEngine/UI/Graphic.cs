@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's graphics (Text, Image, RawImage): components that hold their values, so a test reads what the screen would show.
+// Stand-in for UnityEngine.UI's graphics (Text, Image, RawImage) and UnityEngine's Canvas and CanvasGroup: components that hold their values, so a test reads what the screen would show.
 namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
@@ -44,6 +44,11 @@ namespace UnityEngine
 
     // A blank placeholder for the game's art.
     public class Sprite : Object
+    {
+    }
+
+    // The root of a UI; its RectTransform is the screen's size in canvas units.
+    public class Canvas : Behaviour
     {
     }
 

@@ -9,6 +9,12 @@ public static class GlobalExtensions
         return (a - b).sqrMagnitude;
     }
 
+    // The y of a UI element's anchored position.
+    public static void SetY(this RectTransform t, float y)
+    {
+        ObjectHelper.TransformSetY(t, y);
+    }
+
     public static float DistanceXZ(this Vector3 a, Vector3 b)
     {
         return MyExtensions.DistanceXZ(a, b);

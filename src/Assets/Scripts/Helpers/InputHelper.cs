@@ -16,6 +16,24 @@ public static class InputHelper
         return Input.GetAxis("Vertical");
     }
 
+    // The gamepad's A, or Return.
+    public static bool PressedConfirmButton()
+    {
+        return Input.GetButtonDown("PadA") || Input.GetKeyDown(KeyCode.Return);
+    }
+
+    // The gamepad's B, or Escape (Android's back key arrives as Escape).
+    public static bool PressedBackButton()
+    {
+        return Input.GetButtonDown("PadB") || Input.GetKeyDown(KeyCode.Escape);
+    }
+
+    // The gamepad's menu (start) button.
+    public static bool PressedMenuButton()
+    {
+        return Input.GetButtonDown("PadMenu");
+    }
+
     // The right stick's vertical axis.
     public static float GetAltVertLookAxis()
     {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-// Graphics quality presets; the chosen one is kept in PlayerPrefs.
+// Graphics quality presets; the chosen one is the setting GameData.QualityType.
 public static class QualitySettingData
 {
     public enum Setting
@@ -32,8 +32,6 @@ public static class QualitySettingData
 
     public static QualityChangedDelegate OnSettingChanged;
 
-    private const string PREFS_KEY = "QualitySetting";
-
     // Indexed by Setting.
     private static readonly QualityInfo[] _infos =
     {
@@ -44,7 +42,7 @@ public static class QualitySettingData
 
     public static Setting QualitySetting
     {
-        get { return (Setting)PlayerPrefs.GetInt(PREFS_KEY, (int)Setting.High); }
+        get { return GameData.QualityType; }
     }
 
     public static QualityInfo GetQualityInfo()
@@ -56,8 +54,7 @@ public static class QualitySettingData
     public static void CycleQuality()
     {
         Setting setting = (Setting)(((int)QualitySetting + 1) % _infos.Length);
-        PlayerPrefs.SetInt(PREFS_KEY, (int)setting);
-        PlayerPrefs.Save();
+        GameData.QualityType = setting;
         if (OnSettingChanged != null)
         {
             OnSettingChanged(setting, _infos[(int)setting]);

@@ -1,9 +1,17 @@
 using System;
 using UnityEngine;
 
-// The game's configuration (courses, build) and the player's stats, kept in PlayerPrefs.
+// The game's configuration (courses, scenes, score terms, build), the player's stats and settings, kept in PlayerPrefs.
 public class GameData : ScriptableObject
 {
+    // A named score against par (DiffFromPar -1 is a birdie); Text is a localization key.
+    [Serializable]
+    public class ScoreTerms
+    {
+        public int DiffFromPar;
+        public string Text;
+    }
+
     [Serializable]
     public class StatsData
     {
@@ -15,10 +23,15 @@ public class GameData : ScriptableObject
         public int NumPowerShots;
         public int NumPerfectShots;
         public int NumPutts;
+        public int HolesWon;
+        public int TotalScoreDiff; // strokes against par over the holes won
         public float TimePlayed; // seconds
     }
 
     public CourseData[] Courses;
+    public ScoreTerms[] ScoreText;
+    public string CourseSelectorScene;
+    public string CheatUnlockScene;
     public string BuildNumber;
     public StatsData Stats = new StatsData();
     public TutorialData[] Tutorials;
@@ -46,6 +59,117 @@ public class GameData : ScriptableObject
     {
         get { return GetFlag("InvertAimDir"); }
         set { SetFlag("InvertAimDir", value); }
+    }
+
+    // Settings. Language is a code from the header row of Localization.txt.
+    public static bool AudioOn
+    {
+        get { return PlayerPrefs.GetInt("AudioOn", 1) == 1; }
+        set { SetFlag("AudioOn", value); }
+    }
+
+    public static string Language
+    {
+        get { return PlayerPrefs.GetString("Language", "en"); }
+        set
+        {
+            PlayerPrefs.SetString("Language", value);
+            PlayerPrefs.Save();
+        }
+    }
+
+    public static QualitySettingData.Setting QualityType
+    {
+        get { return (QualitySettingData.Setting)PlayerPrefs.GetInt("QualitySetting", (int)QualitySettingData.Setting.High); }
+        set
+        {
+            PlayerPrefs.SetInt("QualitySetting", (int)value);
+            PlayerPrefs.Save();
+        }
+    }
+
+    // Every course and mode unlocked (the cheat hole); PlayerData.EraseData clears it.
+    public bool HasUnlockedAllByCheat
+    {
+        get { return GetFlag(PlayerData.CheatKey); }
+        set { SetFlag(PlayerData.CheatKey, value); }
+    }
+
+    // Stars over every course: free play, championship and timed.
+    public int GetNumStars()
+    {
+        int stars = 0;
+        foreach (CourseData course in Courses)
+        {
+            stars += course.GetNumFreePlayStars() + course.GetNumChampionshipStars() + course.GetNumTimedModeStars();
+        }
+        return stars;
+    }
+
+    public void StartChampMode()
+    {
+        StartRound();
+    }
+
+    public void StartTimedMode()
+    {
+        StartRound();
+    }
+
+    // A new round: no hole played, no time on the clock.
+    void StartRound()
+    {
+        foreach (CourseData course in Courses)
+        {
+            foreach (HoleData hole in course.Holes)
+            {
+                hole.ScoreThisRound = 0;
+            }
+        }
+        foreach (PlayerInfo player in GameScene.Players)
+        {
+            player.Reset();
+        }
+    }
+
+    // A single-player hole holed out.
+    public void FinishHole()
+    {
+        Stats.HolesWon++;
+        Stats.TotalScoreDiff += GameScene.CurrentScore - GameScene.CurrentHole.Par;
+        Save();
+    }
+
+    public void FinishChampMode()
+    {
+        SocialConfig.UnlockAchievement("ACH_Championship_" + GameScene.CurrentCourse.name);
+    }
+
+    public void FinishTimedMode()
+    {
+        SocialConfig.UnlockAchievement("ACH_Timed_" + GameScene.CurrentCourse.name);
+    }
+
+    public void ResetStats()
+    {
+        Stats = new StatsData();
+        Save();
+    }
+
+    // Forgets the progress held in the course and hole assets (PlayerData.EraseData clears the saved copy).
+    public void ResetData()
+    {
+        foreach (CourseData course in Courses)
+        {
+            course.BestScore = 0;
+            course.BestTime = 0f;
+            foreach (HoleData hole in course.Holes)
+            {
+                hole.BestScore = 0;
+                hole.ScoreThisRound = 0;
+                hole.SecretFound = false;
+            }
+        }
     }
 
     public TutorialData GetTutorial(TutorialData.TutorialType type)
@@ -102,11 +226,14 @@ public class GameData : ScriptableObject
         Stats.NumPowerShots = PlayerPrefs.GetInt("Stats_PowerShots");
         Stats.NumPerfectShots = PlayerPrefs.GetInt("Stats_PerfectShots");
         Stats.NumPutts = PlayerPrefs.GetInt("Stats_Putts");
+        Stats.HolesWon = PlayerPrefs.GetInt("Stats_HolesWon");
+        Stats.TotalScoreDiff = PlayerPrefs.GetInt("Stats_ScoreDiff");
         Stats.TimePlayed = PlayerPrefs.GetFloat("Stats_TimePlayed");
         for (int i = 0; i < Stats.Landings.Length; i++)
         {
             Stats.Landings[i] = PlayerPrefs.GetInt(LandingKey(i));
         }
+        PlayerData.Load(this);
     }
 
     void Save()
@@ -117,6 +244,8 @@ public class GameData : ScriptableObject
         PlayerPrefs.SetInt("Stats_PowerShots", Stats.NumPowerShots);
         PlayerPrefs.SetInt("Stats_PerfectShots", Stats.NumPerfectShots);
         PlayerPrefs.SetInt("Stats_Putts", Stats.NumPutts);
+        PlayerPrefs.SetInt("Stats_HolesWon", Stats.HolesWon);
+        PlayerPrefs.SetInt("Stats_ScoreDiff", Stats.TotalScoreDiff);
         PlayerPrefs.SetFloat("Stats_TimePlayed", Stats.TimePlayed);
         for (int i = 0; i < Stats.Landings.Length; i++)
         {

@@ -19,8 +19,11 @@ public class GameScene : MonoBehaviour
     public static bool WatchingReplay;
     public static CourseData CurrentCourse;
     public static HoleData CurrentHole;
+    public static float CurrentHoleTime;
 
     public static bool InMultiplayerGame { get { return InPassAndPlay || InOnlineGame; } }
+
+    public static bool IsFadingOutScene { get { return GameUI.Instance != null && GameUI.Instance.IsFading; } }
 
     // Strokes of the current hole (InGameView reads and writes this field directly).
     public static int _currentScore;
@@ -32,10 +35,15 @@ public class GameScene : MonoBehaviour
     public static Action<int> OnScoreChanged;
     // Raised when the hole is reset or retaken.
     public static Action OnResetMap;
+    // Raised when a championship or timed course is finished.
+    public static Action OnCompletedCourse;
 
     public GameData GameData;
     public GameObject Flag;
     public bool InChampionshipMode;
+    public bool InTimedMode;
+
+    private Vector3 _teePosition;
 
     void Awake()
     {
@@ -45,6 +53,30 @@ public class GameScene : MonoBehaviour
     void Start()
     {
         GameData.Load();
+        UpdateAudioVolume();
+        GolfBall ball = FindObjectOfType<GolfBall>();
+        if (ball != null)
+        {
+            _teePosition = ball.transform.position;
+        }
+    }
+
+    // Restarts the hole: the ball back on the tee, no strokes.
+    public void ResetGame()
+    {
+        GolfBall ball = FindObjectOfType<GolfBall>();
+        ball.transform.position = _teePosition;
+        ball.Reset();
+        SetCurrentScore(0);
+        if (OnResetMap != null)
+        {
+            OnResetMap();
+        }
+    }
+
+    public static void UpdateAudioVolume()
+    {
+        AudioListener.volume = GameData.AudioOn ? 1f : 0f;
     }
 
     public void SetFlagActive(bool active)
