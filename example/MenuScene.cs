@@ -7,7 +7,7 @@ using UnityStandardAssets.ImageEffects;
 // The course map as Unity's scene and asset files would hold it: the game scene and its data (Meadow, Forest with a secret
 // hole, and a hidden course), the game UI (canvas, popup), the menu camera with its blur, a small terrain with a
 // SceneSelection for each course (or, with HoleMapOf set, for each hole of that course), the two secret hunts, an
-// EventSystem and the MapSelectorView with its fields given objects (SceneFill) and its languages.
+// EventSystem and the MapSelectorView with its fields given objects (SceneFill), its languages and its buttons placed and wired.
 public class MenuScene
 {
     public GameScene Scene;
@@ -16,6 +16,8 @@ public class MenuScene
     public MenuCamera Camera;
     public MapSelectorView View;
     public CourseData HoleMapOf;
+    public Button InfoButton; // on the options panel
+    public Button[] PlayerButtons; // pass and play: 1 to 4 players
 
     public static MenuScene Load(Action<MenuScene> configure = null)
     {
@@ -126,11 +128,119 @@ public class MenuScene
         View.OtherLanguageButtonIcons = new[] { SceneFill.Child<Image>(SceneFill.Child<Button>(View, "OtherLanguage1"), "Icon") };
         View.DotMenu = SceneFill.Child<DotMenuUI>(View, "DotMenu", 5);
         SceneFill.Fill(View);
+        WireButtons();
         foreach (GameObject hidden in new[] { View.InfoPanel, View.StatsPageContents, View.MPGamesSpinner, View.HideTouchesButton.gameObject })
         {
             hidden.SetActive(false);
         }
         screen.SetActive(true);
+    }
+
+    // A tap (or the gamepad's confirm) on a button: only a shown, interactable one answers.
+    public static void Press(Selectable button)
+    {
+        if (!button.gameObject.activeInHierarchy || !button.interactable)
+        {
+            throw new InvalidOperationException(button.name + " is not shown or not interactable");
+        }
+        ((Button)button).onClick.Invoke();
+    }
+
+    // Where the buttons sit and what their onClick calls, as the scene file holds them.
+    private void WireButtons()
+    {
+        MapSelectorView v = View;
+        InfoButton = SceneFill.Child<Button>(v.SubOptions, "InfoButton");
+        PlayerButtons = new Button[4];
+        for (int i = 0; i < 4; i++)
+        {
+            PlayerButtons[i] = SceneFill.Child<Button>(v, "Players" + (i + 1));
+        }
+        Under(v.SubOptions, v.QualityButton, v.AudioButton, v.LanguageButton, v.LanguagePanel.transform, v.LeaderboardButton,
+            v.LeaderboardSubButton1, v.LeaderboardSubButton2);
+        Under(v.LanguagePanel, v.OtherLanguageButtonIcons[0].transform.parent);
+        Under(v.CourseCanvasGroup, v.FreePlayGroup.transform, v.ChampionshipGroup.transform, v.ChampionshipButton, v.TimedModeGroup.transform,
+            v.CancelCourseInfoButton);
+        Under(v.FreePlayGroup, v.FreePlayButton);
+        Under(v.TimedModeGroup, v.TimedModeButton);
+        Under(v.InfoPanel, v.InfoPageContents.transform, v.StatsPageContents.transform, v.InfoBackButton, v.PumpkinButton, v.GiftsButton);
+        Under(v.InfoPageContents, v.StatsButton, v.CheatUnlockButton, v.PrivacyButton, v.SupportButton, v.ShowTouchesButton,
+            v.HideTouchesButton, v.ResetAchievementsButton, v.CreditsText.transform.parent);
+        Under(v.StatsPageContents, v.ResetStatsButton, v.StatsGrid);
+        Under(v.MPScreen, v.MPChooseModeGroup.transform, v.MPChooseNumPlayersGroup.transform, v.MPGamesListGroup.transform, v.MPGameInfoGroup.transform);
+        Under(v.MPChooseModeGroup, v.PlayOfflineButton, v.PlayOnlineButtonGroup);
+        Under(v.PlayOnlineButtonGroup, v.PlayOnlineButton);
+        Under(v.MPChooseNumPlayersGroup, PlayerButtons);
+        Under(v.MPGamesListGroup, v.MPGamesHolder, v.MPGamesSpinner.transform, v.RefreshMatchesButton, v.AwaitingConnectionText);
+        Under(v.MPGameInfoGroup, v.MPGameInfoContentsGroup.transform, v.GetMatchInfoPrompt);
+        Under(v.MPGameInfoContentsGroup, v.YourMPGameParBoard, v.TheirMPGameParBoard, v.MPMatchNameText, v.PlayMatchButton,
+            v.WaitForMatchButton, v.QuitMatchButton);
+
+        On(v.FreePlayButton, v.OnFreePlay);
+        On(v.ChampionshipButton, v.OnChampionship);
+        On(v.TimedModeButton, v.OnTimedMode);
+        On(v.CancelCourseInfoButton, v.OnCancelMapUI);
+        On(v.BackButton, v.OnBack);
+        On(v.OptionsButton, v.OnToggleOptions);
+        On(v.QualityButton, v.OnToggleQuality);
+        On(v.AudioButton, v.OnToggleAudio);
+        On(v.LanguageButton, v.OnToggleLanguage);
+        On(v.OtherLanguageButtonIcons[0].transform.parent, v.OnOtherLanguage1);
+        On(v.LeaderboardButton, v.OnLeaderboardButton);
+        On(v.LeaderboardSubButton1, v.OnLeaderboardSubButton1);
+        On(v.LeaderboardSubButton2, v.OnLeaderboardSubButton2);
+        On(InfoButton, v.OnShowInfo);
+        On(v.InfoBackButton, v.OnCloseInfo);
+        On(v.StatsButton, v.OnShowStats);
+        On(v.ResetStatsButton, v.ResetStats);
+        On(v.ResetAchievementsButton, v.ResetAchievements);
+        On(v.CheatUnlockButton, v.CheatUnlockCourses);
+        On(v.PrivacyButton, v.OnPrivacyPolicy);
+        On(v.SupportButton, v.OnSupport);
+        On(v.ShowTouchesButton, v.OnShowTouches);
+        On(v.HideTouchesButton, v.OnHideTouches);
+        On(v.PumpkinButton, v.OnActivatePumpkinHunt);
+        On(v.GiftsButton, v.OnActivateWinterGiftHunt);
+        On(v.MPButton, v.OnMultiplayerPressed);
+        On(v.DismissMPButton, v.OnDismissMultiplayer);
+        On(v.PlayOfflineButton, v.OnOfflinePlayPressed);
+        On(v.PlayOnlineButton, v.OnOnlinePlayPressed);
+        On(PlayerButtons[0], v.On1PlayersChosen);
+        On(PlayerButtons[1], v.On2PlayersChosen);
+        On(PlayerButtons[2], v.On3PlayersChosen);
+        On(PlayerButtons[3], v.On4PlayersChosen);
+        On(v.RefreshMatchesButton, v.RefreshMatches);
+        On(v.PlayMatchButton, v.OnPlayMatch);
+        On(v.QuitMatchButton, v.OnQuitMatch);
+        // The course panel's explicit gamepad navigation: free play, championship, timed mode from top to bottom.
+        Nav(v.FreePlayButton, null, v.ChampionshipButton);
+        Nav(v.ChampionshipButton, v.FreePlayButton, v.TimedModeButton);
+        Nav(v.TimedModeButton, v.ChampionshipButton, null);
+    }
+
+    private static void Under(Component parent, params Component[] children)
+    {
+        foreach (Component child in children)
+        {
+            child.transform.SetParent(parent.transform, false);
+        }
+    }
+
+    private static void Under(GameObject parent, params Component[] children)
+    {
+        Under(parent.transform, children);
+    }
+
+    // A Button's onClick, or that of the Button on an icon's object.
+    private static void On(Component button, Action call)
+    {
+        Button b = button.GetComponent<Button>() ?? button.gameObject.AddComponent<Button>();
+        b.onClick.AddListener(call);
+    }
+
+    private static void Nav(Selectable button, Selectable up, Selectable down)
+    {
+        button.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnDown = down };
     }
 
     private static MapSelectorView.LanguageSprite Language(string code)

@@ -53,7 +53,7 @@ public static class Program
     }
 
     // The course map of a returning player who has made every hole of Meadow on par: the course labels, then a tap
-    // on the map opens Meadow's panel.
+    // on the map opens Meadow's panel, and its Championship button loads the first hole.
     private static void RunMenu()
     {
         MenuScene menu = MenuScene.Load();
@@ -81,6 +81,9 @@ public static class Program
             MenuCamera.Instance.CurrentSelector.Course.name, view.ChampionshipParText.text, view.CourseInfoNumHolesText.text,
             view.FreePlayStarsText.text, view.ChampionshipScoreText.text, view.ChampionshipStarsText.text, view.BestTimeText.text,
             view.TargetTimeGoldText.text, view.TargetTimeSilverText.text, view.TargetTimeBronzeText.text, view.TimedModeStarsText.text);
+        MenuScene.Press(view.ChampionshipButton);
+        Engine.Run(1f);
+        Console.WriteLine("Championship pressed: loads {0}", UnityEngine.SceneManagement.SceneManager.RequestedScene);
     }
 
     // A shot as the player plays it: a press on the ball, a pull back and a release.

@@ -42,6 +42,10 @@ public class ParBoard : MonoBehaviour
                 cell++;
             }
         }
+        for (; cell < ParTexts.Length; cell++)
+        {
+            ParTexts[cell].text = ScoreTexts[cell].text = string.Empty; // past the course's holes
+        }
         TotalText.text = player.TotalScore.ToString();
         TotalText.gameObject.SetActive(ShowTotalScores);
     }

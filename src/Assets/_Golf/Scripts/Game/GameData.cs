@@ -68,6 +68,9 @@ public class GameData : ScriptableObject
         set { SetFlag("AudioOn", value); }
     }
 
+    // Raised when the language changes, for the texts shown to be localized again.
+    public static Action OnLanguageChanged;
+
     public static string Language
     {
         get { return PlayerPrefs.GetString("Language", "en"); }
@@ -75,6 +78,10 @@ public class GameData : ScriptableObject
         {
             PlayerPrefs.SetString("Language", value);
             PlayerPrefs.Save();
+            if (OnLanguageChanged != null)
+            {
+                OnLanguageChanged();
+            }
         }
     }
 

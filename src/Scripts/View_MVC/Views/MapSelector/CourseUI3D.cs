@@ -23,7 +23,18 @@ public class CourseUI3D : MonoBehaviour
         Selector = selector;
         Pos = selector.transform.position;
         CachedFontSize = NameText.fontSize;
-        NameText.text = Localization.Get(selector.Course.Name);
+        Localize();
+        GameData.OnLanguageChanged += Localize;
+    }
+
+    void OnDestroy()
+    {
+        GameData.OnLanguageChanged -= Localize;
+    }
+
+    void Localize()
+    {
+        NameText.text = Localization.Get(Selector.Course.Name);
         RefreshLockedStatus();
     }
 

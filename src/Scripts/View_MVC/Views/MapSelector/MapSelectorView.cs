@@ -800,6 +800,9 @@ public class MapSelectorView : View
 			{
 				ChampionshipScoreText.text = string.Format(Localization.Get("LOC_BestScore"), selector.Course.BestScore);
 				ChampionshipStarsText.text = string.Format("{0}/3", selector.Course.GetNumChampionshipStars());
+				UnityEngine.UI.Navigation freePlayNav = FreePlayButton.navigation;
+				freePlayNav.selectOnDown = ChampionshipButton; // undo a locked course's null
+				FreePlayButton.navigation = freePlayNav;
 			}
 			else
 			{
@@ -852,6 +855,9 @@ public class MapSelectorView : View
 				TargetTimeGoldText.text = string.Format("{0}:{1:00}", minutes, seconds);
 
 				TimedModeStarsText.text = string.Format("{0}/3", selector.Course.GetNumTimedModeStars());
+				UnityEngine.UI.Navigation championshipNav = ChampionshipButton.navigation;
+				championshipNav.selectOnDown = TimedModeButton;
+				ChampionshipButton.navigation = championshipNav;
 			}
 			else
 			{
@@ -1071,7 +1077,7 @@ public class MapSelectorView : View
 			}
 			CreateStat("LOC_Stats_AverageScore", string.Format("{0}{1}", plus, avgScore));
 			TimeSpan playedSpan = TimeSpan.FromSeconds(playerStats.TimePlayed);
-			CreateStat("LOC_Stats_TimePlayed", string.Format(Localization.Get("LOC_Stats_TimeFormat"), playedSpan.Hours, playedSpan.Minutes, playedSpan.Seconds));
+			CreateStat("LOC_Stats_TimePlayed", string.Format(Localization.Get("LOC_Stats_TimeFormat"), (int)playedSpan.TotalHours, playedSpan.Minutes, playedSpan.Seconds));
 		}
 	}
 
@@ -1336,7 +1342,7 @@ public class MapSelectorView : View
 			OnCancelMapUI();
 		}
 
-		float targetY = (_showOptions) ? OptionsClosedY : OptionsOpenY;
+		float targetY = (_showOptions) ? OptionsOpenY : OptionsClosedY;
 		bool active = (targetY != _currentOptionsY);
 
 		_showOptions = !_showOptions;
@@ -1846,7 +1852,7 @@ public class MapSelectorView : View
 			{
 				return;
 			}
-			Multiplayer.PlayMatch(match);
+			PlayMatch(match);
 		}
 		else
 		{
