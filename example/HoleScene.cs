@@ -1,10 +1,11 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
 // a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the ball on the tee, the cup,
 // a windmill and a wind FX spawner, the player camera (with an intro spline if asked), the game UI (tutorial panels, popup),
-// an EventSystem and the in-game screen with its fields given objects (SceneFill).
+// an EventSystem and the in-game screen with its fields given objects (SceneFill) and its buttons wired.
 public class HoleScene
 {
     public const int Edge = 0, Fairway = 1, Rough = 2, Rock = 3, Green = 4, Water = 5, OutOfBounds = 6;
@@ -26,6 +27,7 @@ public class HoleScene
     public SplineController Intro;
     public GameUI UI;
     public InGameView View;
+    public Button Quit, CourseMenu, Leaderboard, SkipReplay, WatchVideo, VideoOffer; // the view's buttons that are no fields of it
 
     public int Seed = 123456;
     public int Width = 12;
@@ -37,6 +39,8 @@ public class HoleScene
     public Vector3 TreePosition = new Vector3(3.5f, 0f, 2.5f);
     public bool WithIntroSpline;
     public bool WithView = true; // the in-game screen
+    public int NumHoles = 1, Index; // the course's holes (scenes Meadow_1, Meadow_2...) and the one this scene is
+    public Action<HoleScene> BeforeView; // the game's state as the menu left it (mode, match), set once the GameScene is up
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -82,14 +86,17 @@ public class HoleScene
         Course.TargetTimeGold = 60f;
         Course.TargetTimeSilver = 90f;
         Course.TargetTimeBronze = 120f;
-        Hole = ScriptableObject.CreateInstance<HoleData>();
-        Hole.name = "Meadow_1";
-        Hole.Scene = "Meadow_1";
-        Course.Holes = new[] { Hole };
+        Course.Holes = new HoleData[NumHoles];
+        for (int i = 0; i < NumHoles; i++)
+        {
+            Course.Holes[i] = ScriptableObject.CreateInstance<HoleData>();
+            Course.Holes[i].name = Course.Holes[i].Scene = "Meadow_" + (i + 1);
+        }
+        Hole = Course.Holes[Index];
         Data.Courses = new[] { Course };
         GameScene.CurrentCourse = Course;
         GameScene.CurrentHole = Hole;
-        GameScene.HoleIndex = 0;
+        GameScene.HoleIndex = Index;
         GameScene.SetCurrentScore(0);
 
         GameObject sceneObject = new GameObject("GameScene");
@@ -164,6 +171,10 @@ public class HoleScene
         Camera = CreateCamera();
 
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        if (BeforeView != null)
+        {
+            BeforeView(this);
+        }
         if (!WithView)
         {
             return;
@@ -177,7 +188,45 @@ public class HoleScene
         {
             hidden.SetActive(false);
         }
+        WireView(View);
         screen.SetActive(true);
+    }
+
+    // Where the scene keeps the view's buttons and what their onClick calls; the win screens' groups sit in its content.
+    private void WireView(InGameView v)
+    {
+        v.StarSound = "UI_Star";
+        v.NewBestSound = "UI_NewBest";
+        v.NewCourseSound = "UI_NewCourse";
+        foreach (GameObject group in new[] { v.WinUI, v.ChampionshipButtonsGroup, v.MultiplayerButtonsGroup, v.SecretFoundUI, v.CheatUnlockedUI })
+        {
+            group.transform.SetParent(v.WinUIContent.transform, false);
+        }
+        Wire(v.PauseButton, v.transform, v.OnTogglePause);
+        Wire(v.RestartButton, v.PauseOptions, v.OnReset);
+        Wire(v.MulliganButton, v.PauseOptions, v.OnMulligan);
+        Quit = Wire(null, v.PauseOptions, v.OnQuit);
+        Wire(v.FreePlayNextButton, v.WinUI.transform, v.OnNextHole);
+        Wire(v.ChampionshipNextButton, v.ChampionshipButtonsGroup.transform, v.OnNextHole);
+        CourseMenu = Wire(null, v.ChampionshipButtonsGroup.transform, v.OnBackToCourseMenu);
+        Leaderboard = Wire(null, v.ChampionshipButtonsGroup.transform, v.ViewLeaderboard);
+        Wire(v.MPNextButton, v.MultiplayerButtonsGroup.transform, v.OnNextHole);
+        Wire(v.SecretNextButton, v.SecretFoundUI.transform, v.GoToSecretHole);
+        Wire(v.CheatUnlockedNextButton, v.CheatUnlockedUI.transform, v.OnNextHole);
+        SkipReplay = Wire(null, v.ReplayControls.transform, v.OnSkipReplay);
+        WatchVideo = Wire(null, v.WatchvideoUI.transform, v.WatchVideo);
+        VideoOffer = Wire(null, v.transform, v.WatchVideoUI);
+    }
+
+    private static Button Wire(Button button, Transform parent, Action onClick)
+    {
+        if (button == null)
+        {
+            button = new GameObject(onClick.Method.Name + "Button", typeof(RectTransform), typeof(Button)).GetComponent<Button>();
+        }
+        button.transform.SetParent(parent, false);
+        button.onClick.AddListener(onClick);
+        return button;
     }
 
     private static TutorialUI Panel(GameUI ui, string name)

@@ -50,6 +50,11 @@ public static class Program
         InGameView view = hole.View;
         Console.WriteLine("In-game screen: '{0}', '{1}', score {2}; win screen: '{3}' '{4}' '{5}'", view.TitleText.text, view.ParText.text,
             view.ScoreText.text, view.WinUIHeaderText.text, view.ScoreHeaderText.text, view.ScoreDiffText.text);
+        Engine.Run(3f); // the stars fill in
+        view.FreePlayNextButton.onClick.Invoke();
+        Engine.Run(1f);
+        Console.WriteLine("  {0} star(s), new best: {1}; Next loads '{2}'", Array.FindAll(view.Stars, s => s.sprite == view.CompleteStarSource).Length,
+            view.NewBestBlock.activeSelf, UnityEngine.SceneManagement.SceneManager.RequestedScene);
     }
 
     // The course map of a returning player who has made every hole of Meadow on par: the course labels, then a tap

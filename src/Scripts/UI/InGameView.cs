@@ -261,7 +261,7 @@ public class InGameView : View
 			}
 		}
 
-		if((_winUIActive == false && InputHelper.PressedMenuButton()) || InputHelper.PressedBackButton())
+		if(_winUIActive == false && (InputHelper.PressedMenuButton() || InputHelper.PressedBackButton()))
 		{
 			OnTogglePause();
 		}
@@ -580,6 +580,7 @@ public class InGameView : View
 					{
 						lowestScore = GameScene.Players[i].TotalScore;
 						winningPlayer = GameScene.Players[i];
+						isTied = false;
 					}
 					else if(GameScene.Players[i].TotalScore == lowestScore)
 					{

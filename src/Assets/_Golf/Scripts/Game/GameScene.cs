@@ -95,7 +95,7 @@ public class GameScene : MonoBehaviour
         List<PlayerInfo> players = new List<PlayerInfo>();
         for (int i = 0; i < MAX_PLAYERS; i++)
         {
-            players.Add(new PlayerInfo());
+            players.Add(new PlayerInfo("Player " + (i + 1)));
         }
         return players;
     }
