@@ -1566,6 +1566,7 @@ public class PlayerCamera : GameObjectExt
             while (!timer.Expired && !this.SkipReplay) {
                 yield return null;
             }
+            Ball.MovePosition(shotData.BallPos.ToVector3() + new Vector3(0, 0.015f, 0));
             if (terrain != null) {
                 int myIndex = shotData.TileIndex;
                 for (int i = 0; i < blocks.Length; i++) {
@@ -1575,7 +1576,6 @@ public class PlayerCamera : GameObjectExt
                     }
                 }
             }
-            Ball.MovePosition(shotData.BallPos.ToVector3() + new Vector3(0, 0.015f, 0));
             Ball.SetReplayShotData(shotData);
             Ball.Launch(shotData.Velocity.ToVector3(), shotData.ActualStrength(), shotData.IsPutting(), shotData.IsRisky(), true);
 

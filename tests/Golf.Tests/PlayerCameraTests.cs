@@ -1,3 +1,4 @@
+using DarkTonic.MasterAudio;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -212,8 +213,10 @@ public class PlayerCameraTests : GameTest
         GolfHole won = null;
         GameScene.OnHoleWon = (cup, secret) => won = cup;
         HoleScene hole = Returning(h => GameScene.InOnlineGame = GameScene.WatchingReplay = true);
+        MasterAudio.PlayedSounds.Clear();
 
         Assert.True(Project.RunUntil(() => won != null, 10f));
+        Assert.Contains("SFX_Shoot_Fairway", MasterAudio.PlayedSounds); // launched from the recorded block
         Assert.Equal(hole.Cup, won);
         Assert.Equal(1, launches);
         Assert.True(hole.Ball.transform.position.x > 6f);
