@@ -5,7 +5,6 @@ namespace UnityStandardAssets.ImageEffects
 {
     public class DepthOfField : MonoBehaviour
     {
-        public float aperture = 0.5f;
     }
 
     public class BlurOptimized : MonoBehaviour

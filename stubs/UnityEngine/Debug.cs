@@ -10,11 +10,6 @@ namespace UnityEngine
             Console.Out.WriteLine(message);
         }
 
-        public static void LogWarning(object message)
-        {
-            Console.Out.WriteLine("Warning: " + message);
-        }
-
         public static void LogError(object message)
         {
             Console.Out.WriteLine("Error: " + message);

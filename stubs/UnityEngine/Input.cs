@@ -69,24 +69,9 @@ namespace UnityEngine
             return Up("mouse" + button);
         }
 
-        public static bool GetButton(string buttonName)
-        {
-            return _now.Contains("button" + buttonName);
-        }
-
         public static bool GetButtonDown(string buttonName)
         {
             return Down("button" + buttonName);
-        }
-
-        public static bool GetButtonUp(string buttonName)
-        {
-            return Up("button" + buttonName);
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return _now.Contains("key" + key);
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -140,24 +125,11 @@ namespace UnityEngine
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
-    }
-
-    public enum TouchPhase
-    {
-        Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
     }
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
-        Space = 32,
         Return = 13
     }
 }

@@ -26,11 +26,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this, null);
-        }
-
         public static void print(object message)
         {
             Debug.Log(message);

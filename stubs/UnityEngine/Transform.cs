@@ -143,15 +143,6 @@ namespace UnityEngine
             newParent._children.Add(this);
         }
 
-        public void SetAsLastSibling()
-        {
-            if (_parent != null)
-            {
-                _parent._children.Remove(this);
-                _parent._children.Add(this);
-            }
-        }
-
         public Transform Find(string path)
         {
             Transform current = this;
@@ -166,18 +157,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-            {
-                if (t == other)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 local = _localRotation * Vector3.Scale(_localScale, point) + _localPosition;
@@ -189,26 +168,6 @@ namespace UnityEngine
             Vector3 p = (_parent == null ? point : _parent.InverseTransformPoint(point)) - _localPosition;
             p = Quaternion.Inverse(_localRotation) * p;
             return new Vector3(Divide(p.x, _localScale.x), Divide(p.y, _localScale.y), Divide(p.z, _localScale.z));
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            position += rotation * translation;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            _localRotation = _localRotation * Quaternion.Euler(eulers);
         }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)

@@ -17,28 +17,5 @@ namespace UnityEngine
         // Max is exclusive; with min > max the result is in (max, min], as in Unity.
         public static int Range(int minInclusive, int maxExclusive) =>
             minInclusive <= maxExclusive ? _rng.Next(minInclusive, maxExclusive) : minInclusive - _rng.Next(minInclusive - maxExclusive);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * 2f * MathF.PI;
-                float radius = MathF.Sqrt(value);
-                return new Vector2(MathF.Cos(angle) * radius, MathF.Sin(angle) * radius);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float angle = value * 2f * MathF.PI;
-                float r = MathF.Sqrt(1f - z * z);
-                return new Vector3(MathF.Cos(angle) * r, MathF.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
     }
 }

@@ -191,7 +191,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         [NonSerialized] private Vector3[] _world;
         [NonSerialized] private Bounds[] _triBounds;

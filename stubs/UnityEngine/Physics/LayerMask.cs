@@ -25,25 +25,6 @@ namespace UnityEngine
             return System.Array.IndexOf(_names, layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            return _names[layer] ?? "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
-
         public static implicit operator int(LayerMask mask)
         {
             return mask.value;

@@ -61,20 +61,6 @@ namespace UnityEngine
             return found;
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            List<RaycastHit> hits = new List<RaycastHit>();
-            foreach (Collider c in Colliders(layerMask))
-            {
-                RaycastHit hit;
-                if (c.Raycast(ray, out hit, maxDistance))
-                {
-                    hits.Add(hit);
-                }
-            }
-            return hits.ToArray();
-        }
-
         // Every collider the sphere meets while moving along the ray, at the first distance it touches each.
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {

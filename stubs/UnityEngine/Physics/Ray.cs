@@ -35,11 +35,6 @@ namespace UnityEngine
         {
             get { return collider == null ? null : collider.transform; }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider == null ? null : collider.attachedRigidbody; }
-        }
     }
 
     public struct ContactPoint
@@ -65,11 +60,6 @@ namespace UnityEngine
         public GameObject gameObject
         {
             get { return collider.gameObject; }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider.attachedRigidbody; }
         }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public Vector3 angularVelocity;
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
         public float sleepThreshold = 0.005f;
@@ -58,20 +57,5 @@ namespace UnityEngine
             transform.position = newPosition;
             WakeUp();
         }
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            float scale = mode == ForceMode.Force ? Time.fixedDeltaTime / mass : mode == ForceMode.Acceleration ? Time.fixedDeltaTime
-                : mode == ForceMode.Impulse ? 1f / mass : 1f;
-            velocity += force * scale;
-        }
-    }
-
-    public enum ForceMode
-    {
-        Force = 0,
-        Acceleration = 5,
-        Impulse = 1,
-        VelocityChange = 2
     }
 }
