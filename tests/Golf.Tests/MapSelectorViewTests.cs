@@ -253,9 +253,12 @@ public class MapSelectorViewTests : GameTest
         Map();
         _service.LocalPlayerId = "player-2";
         _service.LocalPlayerName = "Bob";
-        PlayTurn(_service.CreateMatch(new UM_TBM_Participant("player-1", "Ann")), 0, 4); // Bob played Meadow's hole 1
+        UM_TBM_Match withBob = _service.CreateMatch(new UM_TBM_Participant("player-1", "Ann"));
+        PlayTurn(withBob, 0, 4); // Bob played Meadow's hole 1
         _service.LocalPlayerId = "player-1";
         _service.LocalPlayerName = "Ann";
+        UM_TBM_Match unreadable = _service.CreateMatch(new UM_TBM_Participant("player-4", "Dan"));
+        unreadable.TakeTrun(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, unreadable.LocalParticipant); // a record the game can't read
         UM_TBM_Match withCid = _service.CreateMatch(new UM_TBM_Participant("player-3", "Cid"));
         PlayTurn(withCid, 1, 3); // Ann played Forest's hole 1
         MenuScene menu = MenuScene.Load();
@@ -284,6 +287,11 @@ public class MapSelectorViewTests : GameTest
         Press(rows[0].Button);
         Press(view.PlayMatchButton);
         Assert.Equal(new object[] { "Meadow_1", true, 0 }, new object[] { SceneManager.RequestedScene, GameScene.WatchingReplay, GameScene.CurrentPlayerIdx }); // Bob's hole first
+
+        SceneManager.LoadScene("");
+        Multiplayer.MatchIdToAutoPlay = withBob.Id; // from a turn notification: the list plays it once loaded
+        Press(MenuScene.Load().View.MPButton);
+        Assert.Equal(new object[] { "Meadow_1", withBob }, new object[] { SceneManager.RequestedScene, Multiplayer.CurrentMatch.Match });
 
         view = MenuScene.Load().View;
         Press(view.MPButton);

@@ -20,5 +20,6 @@ public abstract class GameTest
         GameScene.Players.ForEach(p => p.Reset());
         TimeHelper.Paused = false;
         Multiplayer.CurrentMatch = null;
+        Multiplayer.MatchIdToAutoPlay = null;
     }
 }

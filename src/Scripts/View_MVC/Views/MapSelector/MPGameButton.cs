@@ -13,8 +13,14 @@ public class MPGameButton : MonoBehaviour
     public Color SelectedColor = new Color(1f, 0.9f, 0.4f, 1f);
     public Color NormalColor = Color.white;
 
+    // A match whose record can't be read (null) gets no row.
     public void Init(MatchData match)
     {
+        if (match == null)
+        {
+            gameObject.SetActive(false);
+            return;
+        }
         NameText.text = match.WaitForOpponent ? "..." : match.PlayerData[match.OpponentPlayerIdx].Participant.DisplayName;
         StatusText.text = Localization.Get(match.Match.Status == UM_TBM_MatchStatus.Ended ? "LOC_MultiplayerMatchEnded"
             : match.IsLocalPlayerTurn ? "LOC_MultiplayerYourTurn" : "LOC_MultiplayerTheirTurn");
