@@ -3,7 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
-// a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the ball on the tee, the cup,
+// a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the out-of-bounds volume
+// under and round it, the ball on the tee, the cup,
 // a windmill and a wind FX spawner, the player camera (with an intro spline if asked), the game UI (tutorial panels, popup),
 // an EventSystem and the in-game screen with its fields given objects (SceneFill) and its buttons wired.
 public class HoleScene
@@ -133,6 +134,7 @@ public class HoleScene
         Terrain.DetailNoiseScalar = DetailNoiseScalar;
         terrainObject.SetActive(true);
         Paint();
+        CreateOutOfBounds();
 
         Ball = CreateBall();
 
@@ -340,6 +342,18 @@ public class HoleScene
             }
             block.UpdateSurface();
         }
+    }
+
+    // The out-of-bounds volume: a trigger slab under the terrain reaching far past its edges, so a shot off the course falls
+    // into it, while the ground (and the pond's bed) over the terrain stays above it.
+    private void CreateOutOfBounds()
+    {
+        GameObject oob = new GameObject("OutOfBoundsVolume");
+        oob.layer = Project.OutOfBounds;
+        oob.transform.position = new Vector3(Width * 0.5f, -8f, Height * 0.5f);
+        BoxCollider box = oob.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(Width + 400f, 10f, Height + 400f);
     }
 
     // The cup sits on the ground at its place, found on the combined hit meshes.

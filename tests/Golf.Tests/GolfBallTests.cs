@@ -210,7 +210,7 @@ public class GolfBallTests : GameTest
     }
 
     [Theory]
-    [InlineData("trigger")]
+    [InlineData("off the course")]
     [InlineData("tile")]
     [InlineData("region")]
     [InlineData("water")]
@@ -219,15 +219,9 @@ public class GolfBallTests : GameTest
         HoleScene hole = HoleScene.Load(h => h.WithOutOfBounds = where == "tile");
         GolfBall ball = hole.Ball;
         Vector3 tee = ball.transform.position, shot = ToGreen;
-        if (where == "trigger")
+        if (where == "off the course")
         {
-            GameObject oob = new GameObject("OutOfBounds");
-            oob.layer = Project.OutOfBounds;
-            oob.transform.position = new Vector3(6f, 0f, -1.5f);
-            BoxCollider box = oob.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.size = new Vector3(20f, 10f, 3f);
-            shot = new Vector3(0f, 4f, -5f);
+            shot = new Vector3(0f, 4f, -5f); // falls past the terrain's edge into the scene's out-of-bounds volume
         }
         else if (where == "tile")
         {
@@ -260,7 +254,7 @@ public class GolfBallTests : GameTest
         Assert.Equal(water ? 0 : 1, hole.Data.Stats.NumOutOfBounds);
         Assert.Equal(water ? 1 : 0, hole.Data.Stats.NumWater);
         Assert.Equal(1, GameScene.CurrentScore);
-        Assert.Equal(water, lowest < 0.2f); // sank a metre into the pond
+        Assert.Equal(water || where == "off the course", lowest < 0.2f); // sank a metre into the pond, or fell past the edge
         Assert.Equal(tee, ball.transform.position);
         Assert.False(ball.IsOutOfBounds());
         Assert.Empty(Engine.Errors);
