@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
@@ -40,8 +41,8 @@ public class HoleScene
     public Vector3 TreePosition = new Vector3(3.5f, 0f, 2.5f);
     public bool WithIntroSpline;
     public bool WithView = true; // the in-game screen
-    public int NumHoles = 1, Index; // the course's holes (scenes Meadow_1, Meadow_2...) and the one this scene is
-    public Action<HoleScene> BeforeView; // the game's state as the menu left it (mode, match), set once the GameScene is up
+    public string SceneName = "Meadow_1"; // the hole this scene is (Meadow_1 to Meadow_3 in the game's data)
+    public Action<HoleScene> BeforeView; // the game's state as the menu left it (a match, the players), set once the GameScene is up
     public Vector3 TeePosition = new Vector3(1.5f, 0f, 2.5f);
     public Vector3 CupPosition = new Vector3(9.5f, 0f, 2.5f);
 
@@ -69,54 +70,22 @@ public class HoleScene
         Project.Setup();
         Config = CreateConfig();
 
-        Data = ScriptableObject.CreateInstance<GameData>();
-        Data.BuildNumber = "1.0.0";
-        Data.CourseSelectorScene = "CourseSelector";
-        Data.ScoreText = new GameData.ScoreTerms[5];
-        string[] terms = { "Eagle", "Birdie", "Par", "Bogey", "DoubleBogey" };
-        for (int i = 0; i < terms.Length; i++)
-        {
-            Data.ScoreText[i] = new GameData.ScoreTerms { DiffFromPar = i - 2, Text = "LOC_Score_" + terms[i] };
-        }
-        Course = ScriptableObject.CreateInstance<CourseData>();
-        Course.name = "Meadow";
-        Course.Name = "LOC_Course_Meadow";
-        Course.Scene = "Meadow";
-        Course.ScoresLeaderboardID = "Meadow_Scores";
-        Course.TimesLeaderboardID = "Meadow_Times";
-        Course.TargetTimeGold = 60f;
-        Course.TargetTimeSilver = 90f;
-        Course.TargetTimeBronze = 120f;
-        Course.Holes = new HoleData[NumHoles];
-        for (int i = 0; i < NumHoles; i++)
-        {
-            Course.Holes[i] = ScriptableObject.CreateInstance<HoleData>();
-            Course.Holes[i].name = Course.Holes[i].Scene = "Meadow_" + (i + 1);
-        }
-        Hole = Course.Holes[Index];
-        Data.Courses = new[] { Course };
-        GameScene.CurrentCourse = Course;
-        GameScene.CurrentHole = Hole;
-        GameScene.HoleIndex = Index;
-        GameScene.SetCurrentScore(0);
+        Data = Project.Data;
+        SceneManager.ActiveScene = SceneName;
 
         GameObject sceneObject = new GameObject("GameScene");
         sceneObject.SetActive(false);
         Scene = sceneObject.AddComponent<GameScene>();
         Scene.GameData = Data;
         sceneObject.SetActive(true);
+        Course = GameScene.CurrentCourse; // the game found its hole by the scene's name
+        Hole = GameScene.CurrentHole;
 
         GameUI ui = UI = new GameObject("GameUI", typeof(GameUI)).GetComponent<GameUI>();
         ui.TutorialUI = Tutorial = Panel(ui, "TutorialUI");
         ui.SecondaryTutorialUI = SecondaryTutorial = Panel(ui, "SecondaryTutorialUI");
         SceneFill.Fill(ui);
         ui.PopupUI.SetActive(false);
-        Data.Tutorials = new TutorialData[8];
-        for (int i = 0; i < 8; i++)
-        {
-            TutorialData.TutorialType type = (TutorialData.TutorialType)i;
-            Data.Tutorials[i] = new TutorialData { Type = type, TextKey = "LOC_Tutorial_" + type };
-        }
 
         GameObject sun = new GameObject("Sun");
         sun.AddComponent<Light>().type = LightType.Directional;

@@ -1,13 +1,15 @@
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
 
-// The course map as Unity's scene and asset files would hold it: the game scene and its data (Meadow, Forest with a secret
-// hole, and a hidden course), the game UI (canvas, popup), the menu camera with its blur, a small terrain with a
-// SceneSelection for each course (or, with HoleMapOf set, for each hole of that course), the two secret hunts, an
-// EventSystem and the MapSelectorView with its fields given objects (SceneFill), its languages and its buttons placed and wired.
+// The course map as Unity's scene and asset files would hold it: the game scene and the game's data (Meadow, Forest with a
+// secret hole, and a hidden course; one asset for every scene, Project.Data), the game UI (canvas, popup), the menu camera
+// with its blur, a small terrain with a SceneSelection for each course (or, with HoleMapOf set, for each hole of that course),
+// the two secret hunts, an EventSystem and the MapSelectorView with its fields given objects (SceneFill), its languages and
+// its buttons placed and wired.
 public class MenuScene
 {
     public GameScene Scene;
@@ -23,7 +25,7 @@ public class MenuScene
     {
         Project.Setup();
         MenuScene menu = new MenuScene();
-        menu.Data = CreateData();
+        menu.Data = Project.Data;
         if (configure != null)
         {
             configure(menu);
@@ -33,13 +35,26 @@ public class MenuScene
         return menu;
     }
 
-    // Meadow (three holes, open), Forest (two holes and a secret one, 6 stars) and a hidden course.
-    private static GameData CreateData()
+    // The game's data: Meadow (three holes, open), Forest (two holes and a secret one, 6 stars) and a hidden course, the score
+    // terms against par and the tutorials.
+    public static GameData CreateData()
     {
         GameData data = ScriptableObject.CreateInstance<GameData>();
         data.BuildNumber = "1.0.0";
         data.CourseSelectorScene = "CourseSelector";
         data.CheatUnlockScene = "CheatUnlock";
+        data.ScoreText = new GameData.ScoreTerms[5];
+        string[] terms = { "Eagle", "Birdie", "Par", "Bogey", "DoubleBogey" };
+        for (int i = 0; i < terms.Length; i++)
+        {
+            data.ScoreText[i] = new GameData.ScoreTerms { DiffFromPar = i - 2, Text = "LOC_Score_" + terms[i] };
+        }
+        data.Tutorials = new TutorialData[8];
+        for (int i = 0; i < 8; i++)
+        {
+            TutorialData.TutorialType type = (TutorialData.TutorialType)i;
+            data.Tutorials[i] = new TutorialData { Type = type, TextKey = "LOC_Tutorial_" + type };
+        }
         data.Courses = new[] { Course("Meadow", 0, 0, 3, 3, 4), Course("Forest", 1, 6, 3, 4, 2), Course("Hidden", 2, 0, 3) };
         data.Courses[1].Holes[2].IsSecret = true;
         data.Courses[1].Holes[2].IsVisibleWhenHidden = false; // shown once found
@@ -53,6 +68,8 @@ public class MenuScene
         course.name = name;
         course.Name = "LOC_Course_" + name;
         course.Scene = name;
+        course.ScoresLeaderboardID = name + "_Scores";
+        course.TimesLeaderboardID = name + "_Times";
         course.DefaultPosition = position;
         course.StarsRequired = starsRequired;
         course.TargetTimeGold = 60f * pars.Length;
@@ -71,6 +88,7 @@ public class MenuScene
 
     private void Build()
     {
+        SceneManager.ActiveScene = HoleMapOf != null ? HoleMapOf.Scene : Data.CourseSelectorScene;
         GameObject sceneObject = new GameObject("GameScene");
         sceneObject.SetActive(false);
         Scene = sceneObject.AddComponent<GameScene>();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // The host's part: builds a scene in code the way Unity's scene and asset files hold it, runs frames and prints what happened.
 public static class Program
@@ -10,6 +11,9 @@ public static class Program
     {
         string what = args.Length > 0 ? args[0] : "hole";
         GameData.Language = "en"; // the player's choice, kept in PlayerPrefs
+        // A returning player: the tutorials were passed before (kept in PlayerPrefs).
+        GameData.ShownAimTutorial = GameData.ShownRiskyTutorial = GameData.PassedCancelTutorial = true;
+        SceneManager.SceneLoadRequested = Project.LoadScene;
         if (what == "hole")
         {
             RunHole(args);
@@ -26,8 +30,6 @@ public static class Program
 
     private static void RunHole(string[] args)
     {
-        // A returning player: the tutorials were passed before (kept in PlayerPrefs).
-        GameData.ShownAimTutorial = GameData.ShownRiskyTutorial = GameData.PassedCancelTutorial = true;
         HoleScene hole = HoleScene.Load();
         Rect bounds = hole.Terrain.GetBounds();
         Console.WriteLine("Terrain {0}x{1} seed {2}: bounds {3}", hole.Width, hole.Height, hole.Seed, bounds);
@@ -41,11 +43,7 @@ public static class Program
         Shoot(hole, "Into the pond", new Vector3(0f, -pond, 0f));
         float green = args.Length > 2 ? float.Parse(args[2]) : 100f;
         Shoot(hole, "Onto the green", new Vector3(0f, -green, 0f));
-        // Turn to the cup: dragging right turns the view left, 179 degrees at the screen's edge.
-        Vector3 toCup = hole.Cup.transform.position - hole.Ball.transform.position;
-        float turn = Mathf.DeltaAngle(hole.Camera.transform.eulerAngles.y, Mathf.Atan2(toCup.x, toCup.z) * Mathf.Rad2Deg);
-        float putt = args.Length > 3 ? float.Parse(args[3]) : 35f;
-        Shoot(hole, "Putt", new Vector3(-turn / 179f * 0.5f * Screen.width, -putt, 0f));
+        Putt(hole, args.Length > 3 ? float.Parse(args[3]) : 35f);
         Engine.Run(2f); // the win screen slides in
         InGameView view = hole.View;
         Console.WriteLine("In-game screen: '{0}', '{1}', score {2}; win screen: '{3}' '{4}' '{5}'", view.TitleText.text, view.ParText.text,
@@ -54,11 +52,20 @@ public static class Program
         view.FreePlayNextButton.onClick.Invoke();
         Engine.Run(1f);
         Console.WriteLine("  {0} star(s), new best: {1}; Next loads '{2}'", Array.FindAll(view.Stars, s => s.sprite == view.CompleteStarSource).Length,
-            view.NewBestBlock.activeSelf, UnityEngine.SceneManagement.SceneManager.RequestedScene);
+            view.NewBestBlock.activeSelf, SceneManager.RequestedScene);
+    }
+
+    // Turned to the cup (dragging right turns the view left, 179 degrees at the screen's edge) and putted.
+    private static void Putt(HoleScene hole, float pull)
+    {
+        Vector3 toCup = hole.Cup.transform.position - hole.Ball.transform.position;
+        float turn = Mathf.DeltaAngle(hole.Camera.transform.eulerAngles.y, Mathf.Atan2(toCup.x, toCup.z) * Mathf.Rad2Deg);
+        Shoot(hole, "Putt", new Vector3(-turn / 179f * 0.5f * Screen.width, -pull, 0f));
     }
 
     // The course map of a returning player who has made every hole of Meadow on par: the course labels, then a tap
-    // on the map opens Meadow's panel, and its Championship button loads the first hole.
+    // on the map opens Meadow's panel, and its Championship button loads the first hole, which is played; its Next
+    // button loads the second.
     private static void RunMenu()
     {
         MenuScene menu = MenuScene.Load();
@@ -88,7 +95,25 @@ public static class Program
             view.TargetTimeGoldText.text, view.TargetTimeSilverText.text, view.TargetTimeBronzeText.text, view.TimedModeStarsText.text);
         MenuScene.Press(view.ChampionshipButton);
         Engine.Run(1f);
-        Console.WriteLine("Championship pressed: loads {0}", UnityEngine.SceneManagement.SceneManager.RequestedScene);
+        Console.WriteLine("Championship pressed: loads {0}", SceneManager.RequestedScene);
+        HoleScene first = Project.Hole;
+        PrintHoleStart(first);
+        Shoot(first, "Onto the green", new Vector3(0f, -100f, 0f));
+        Putt(first, 75f);
+        Engine.Run(3f); // the win screen slides in
+        ParBoard board = first.View.ChampionshipParBoard;
+        Console.WriteLine("  par board: pars {0}, strokes {1}; '{2}' '{3}'", string.Join(" ", board.ParTexts.Select(t => t.text)).Trim(),
+            string.Join(" ", board.ScoreTexts.Select(t => t.text)).Trim(), first.View.ScoreHeaderText.text, first.View.ScoreDiffText.text);
+        first.View.ChampionshipNextButton.onClick.Invoke();
+        Engine.Run(1f);
+        Console.WriteLine("Next pressed: loads {0}", SceneManager.RequestedScene);
+        PrintHoleStart(Project.Hole);
+    }
+
+    private static void PrintHoleStart(HoleScene hole)
+    {
+        Console.WriteLine("Hole scene {0}: '{1}', '{2}', hole index {3}, strokes {4}, championship mode {5}", SceneManager.GetActiveScene().name,
+            hole.View.TitleText.text, hole.View.ParText.text, GameScene.HoleIndex, GameScene.CurrentScore, GameScene.Instance.InChampionshipMode);
     }
 
     // A shot as the player plays it: a press on the ball, a pull back and a release.

@@ -81,6 +81,7 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             RunDestroys(scaled);
             Input.EndFrame();
+            SceneManagement.SceneManager.EndFrame();
         }
 
         // Runs frames of deltaTime for the given number of seconds.

@@ -6,8 +6,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The in-game screen in the example's hole (par 3): a returning player holes out in two strokes through the camera, and
-// presses the screen's buttons as the scene wires them (HoleScene.WireView).
+// The in-game screen in the example's holes (Meadow's three: pars 3 3 4): a returning player holes out in two strokes through
+// the camera, and presses the screen's buttons as the scene wires them (HoleScene.WireView).
 public class InGameViewTests : GameTest
 {
     readonly UM_TurnBasedMultiplayerManager _service = UM_TurnBasedMultiplayerManager.Instance;
@@ -28,10 +28,29 @@ public class InGameViewTests : GameTest
         _service.LocalPlayerName = name;
     }
 
-    // The hole scene of a course of holes, at the given one; beforeView sets what the menu left (mode, match).
-    static HoleScene Load(Action<HoleScene> beforeView, int holes = 1, int index = 0)
+    // The hole scene of that name; beforeView sets what the menu left (a match, the players).
+    static HoleScene Load(Action<HoleScene> beforeView, string scene = "Meadow_1")
     {
-        return HoleScene.Load(h => { h.BeforeView = beforeView; h.NumHoles = holes; h.Index = index; });
+        return HoleScene.Load(h => { h.BeforeView = beforeView; h.SceneName = scene; });
+    }
+
+    // From the course map of a player who has made Meadow's holes: a tap opens Meadow's panel and Championship loads the
+    // first hole, which the host builds, as it builds each scene asked for after it.
+    static HoleScene FromMenu()
+    {
+        SceneManager.SceneLoadRequested = Project.LoadScene;
+        foreach (HoleData made in Project.Data.Courses[0].Holes)
+        {
+            PlayerPrefs.SetInt(made.name + "_Best", made.Par);
+        }
+        MenuScene menu = MenuScene.Load();
+        Engine.Run(1f);
+        Input.SetMouseButton(0, true);
+        Engine.Step(Project.FrameTime);
+        Input.SetMouseButton(0, false);
+        Engine.Run(1f);
+        Press(menu.View.ChampionshipButton);
+        return Project.Hole;
     }
 
     static void Shoot(HoleScene hole, Vector3 pull)
@@ -78,11 +97,6 @@ public class InGameViewTests : GameTest
         return (o as GameObject ?? ((Component)o).gameObject).activeInHierarchy;
     }
 
-    static void Championship(HoleScene s)
-    {
-        s.Scene.InChampionshipMode = true;
-    }
-
     [Theory]
     [InlineData("en", "", 3, "Meadow - Hole 1")]
     [InlineData("fr", "", 3, "Prairie - Trou 1")]
@@ -104,7 +118,8 @@ public class InGameViewTests : GameTest
     [Fact]
     public void ScoreFollowsTheStrokesAndTheClockRunsInTimedMode()
     {
-        HoleScene hole = Load(s => { s.Scene.InTimedMode = true; GameScene.Players[0].TotalCourseTime = 58.5f; }); // the earlier holes' time
+        GameScene._inTimedMode = true; // as the menu left it
+        HoleScene hole = Load(s => GameScene.Players[0].TotalCourseTime = 58.5f); // the earlier holes' time
         InGameView view = hole.View;
         Assert.Equal(new[] { "0", "0:", "58" }, new[] { view.ScoreText.text, view.MinutesText.text, view.SecondsText.text });
         Assert.True(Shown(view.TotalTimeBlock));
@@ -121,24 +136,18 @@ public class InGameViewTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    // Forest opens at three stars.
-    static void AddForest(HoleScene s)
-    {
-        CourseData forest = ScriptableObject.CreateInstance<CourseData>();
-        forest.name = "Forest";
-        forest.Name = "LOC_Course_Forest";
-        forest.StarsRequired = 3;
-        forest.Holes = new HoleData[0];
-        s.Data.Courses = new[] { s.Course, forest };
-    }
-
     [Theory]
     [InlineData(3, "Birdie!", "-1", 3, true)]
     [InlineData(2, "Par", "+0", 2, false)]
     [InlineData(1, "Bogey", "+1", 1, false)]
     public void FreePlayWinShowsStarsAgainstParTheNewBestAndWhatItUnlocked(int par, string term, string diff, int stars, bool forestOpens)
     {
-        HoleScene hole = Load(s => { s.Hole.Par = par; AddForest(s); });
+        HoleScene hole = Load(s => // Meadow of this one hole; Forest opens at three stars
+        {
+            s.Hole.Par = par;
+            s.Course.Holes = new[] { s.Hole };
+            s.Data.Courses[1].StarsRequired = 3;
+        });
         InGameView view = hole.View;
         int rated = RateBox.Instance.CustomCounter;
         MasterAudio.PlayedSounds.Clear();
@@ -158,40 +167,47 @@ public class InGameViewTests : GameTest
     [Fact]
     public void ChampionshipRoundGoesHoleByHoleToItsFinalScoreAndLeaderboard()
     {
-        HoleScene hole = Load(Championship, 2);
-        InGameView view = hole.View;
-        Assert.False(Shown(view.RestartButton));
-        HoleOut(hole, 3f);
-        Assert.True(Shown(view.ChampionshipWinUI) && !Shown(view.StarsGroup) && !Shown(view.WinUI));
-        Assert.Equal(new[] { "Hole 1", "Under par so far", "(2)-1", "2", "-" },
-            new[] { view.WinUIHeaderText.text, view.ScoreHeaderText.text, view.ScoreDiffText.text, view.ChampionshipParBoard.ScoreTexts[0].text, view.ChampionshipParBoard.ScoreTexts[1].text });
-        Press(view.ChampionshipNextButton);
-        Assert.Equal("Meadow_2", SceneManager.RequestedScene);
-
         bool completed = false;
-        hole = Load(s => { Championship(s); GameScene.OnCompletedCourse = () => completed = true; }, 2, 1);
-        view = hole.View;
+        GameScene.OnCompletedCourse = () => completed = true;
+        HoleScene hole = FromMenu();
+        InGameView view = hole.View;
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal(new object[] { "Meadow - Hole " + (i + 1), i, 0, true }, new object[] { view.TitleText.text, GameScene.HoleIndex, GameScene.CurrentScore, hole.Scene.InChampionshipMode });
+            Assert.False(Shown(view.RestartButton));
+            HoleOut(hole, 3f);
+            Assert.True(Shown(view.ChampionshipWinUI) && !Shown(view.StarsGroup) && !Shown(view.WinUI));
+            Assert.Equal(new[] { "Hole " + (i + 1), "Under par so far", string.Format("({0})-{1}", 2 * i + 2, i + 1), "2", "-" }, new[] { view.WinUIHeaderText.text,
+                view.ScoreHeaderText.text, view.ScoreDiffText.text, view.ChampionshipParBoard.ScoreTexts[i].text, view.ChampionshipParBoard.ScoreTexts[i + 1].text });
+            Press(view.ChampionshipNextButton);
+            Assert.Equal("Meadow_" + (i + 2), SceneManager.RequestedScene);
+            hole = Project.Hole;
+            view = hole.View;
+        }
+        Assert.Equal("Par 4", view.ParText.text);
         HoleOut(hole);
-        Assert.Equal(new[] { "Course completed!", "Finished under par", "(4)-2" }, new[] { view.WinUIHeaderText.text, view.ScoreHeaderText.text, view.ScoreDiffText.text });
+        Assert.Equal(new[] { "Course completed!", "Finished under par", "(6)-4" }, new[] { view.WinUIHeaderText.text, view.ScoreHeaderText.text, view.ScoreDiffText.text });
         Assert.Equal(3, Array.FindAll(view.Stars, s => s.sprite == view.CompleteStarSource).Length);
-        Assert.Equal(new object[] { true, true, 4, 4L }, new object[] { completed, Shown(view.NewBestBlock), hole.Course.BestScore, _games.Scores["Meadow_Scores"] });
+        Assert.Equal(new object[] { true, true, 6, 6L }, new object[] { completed, Shown(view.NewBestBlock), hole.Course.BestScore, _games.Scores["Meadow_Scores"] });
         Press(hole.Leaderboard);
         Assert.Equal("leaderboard:Meadow_Scores", _games.LastShownUI);
         Press(hole.CourseMenu);
-        Assert.Equal("CourseSelector", SceneManager.RequestedScene);
+        Assert.Equal("CourseSelector", SceneManager.GetActiveScene().name);
         Assert.False(hole.Scene.InChampionshipMode);
+        Assert.Same(hole.Hole, GameScene.CurrentHole); // the map is no hole
         Assert.Empty(Engine.Errors);
     }
 
-    // The course's targets: gold 1:00, silver 1:30, bronze 2:00; the hole itself takes some seconds.
+    // The course's targets: gold 3:00, silver 4:30, bronze 6:00; its last hole itself takes some seconds.
     [Theory]
-    [InlineData(40f, "Gold 01:00", 3)]
-    [InlineData(70f, "Silver 01:30", 2)]
-    [InlineData(100f, "Bronze 02:00", 1)]
-    [InlineData(130f, "Bronze 02:00", 0)]
+    [InlineData(160f, "Gold 03:00", 3)]
+    [InlineData(250f, "Silver 04:30", 2)]
+    [InlineData(340f, "Bronze 06:00", 1)]
+    [InlineData(370f, "Bronze 06:00", 0)]
     public void TimedModeWinRatesTheTimeAgainstTheTargets(float earlierHoles, string target, int stars)
     {
-        HoleScene hole = Load(s => { s.Scene.InTimedMode = true; GameScene.Players[0].TotalCourseTime = earlierHoles; });
+        GameScene._inTimedMode = true; // as the menu left it
+        HoleScene hole = Load(s => GameScene.Players[0].TotalCourseTime = earlierHoles, "Meadow_3");
         InGameView view = hole.View;
         HoleOut(hole);
 
@@ -205,23 +221,23 @@ public class InGameViewTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    // Three players pass the device on the course's last hole, each holing out in two; their totals from hole 1 decide.
+    // Three players pass the device on the course's last hole, each holing out in two; their totals from the earlier holes decide.
     [Theory]
     [InlineData(3, 3, 1, "Player 3 wins!", 2)]
     [InlineData(2, 3, 2, "It's a tie!", 0)]
     public void PassAndPlayPassesTheDeviceThenNamesTheWinnerOrATie(int first, int second, int third, string result, int winner)
     {
         int[] earlier = { first, second, third };
+        GameScene._inChampionshipMode = true; // as the menu left it
         HoleScene hole = Load(s =>
         {
-            Championship(s);
             GameScene.InPassAndPlay = true;
             GameScene.NumPlayers = 3;
             for (int i = 0; i < 3; i++)
             {
                 GameScene.Players[i].TotalScore = GameScene.Players[i].ChampionshipScores[0] = earlier[i];
             }
-        }, 2, 1);
+        }, "Meadow_3");
         InGameView view = hole.View;
         for (int i = 0; i < 2; i++)
         {
@@ -242,9 +258,10 @@ public class InGameViewTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    // The menu's part: the match against Bob on course 0, played from its first hole.
+    // The menu's part: the match against Bob on course 0 (Meadow of its first hole only), played from its first hole.
     MatchData PlayMatch(HoleScene s)
     {
+        s.Course.Holes = new[] { s.Hole };
         MatchData data = MatchData.Load(_service.Matches.Count > 0 ? _service.Matches[0] : _service.CreateMatch(new UM_TBM_Participant("player-2", "Bob")));
         data.Course = 0;
         Multiplayer.PlayMatch(data);

@@ -39,7 +39,10 @@ public class MatchDataTests : GameTest
         GameData data = ScriptableObject.CreateInstance<GameData>();
         data.BuildNumber = "2.1";
         data.Courses = new[] { course };
-        new GameObject("GameScene").AddComponent<GameScene>().GameData = data;
+        GameObject scene = new GameObject("GameScene");
+        scene.SetActive(false);
+        scene.AddComponent<GameScene>().GameData = data;
+        scene.SetActive(true);
         new GameObject("GameUI", typeof(GameUI));
     }
 

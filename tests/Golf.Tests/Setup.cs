@@ -17,9 +17,12 @@ public abstract class GameTest
         GameScene.CurrentPlayerIdx = 0;
         GameScene.NumPlayers = 1;
         GameScene.HoleIndex = 0;
+        GameScene._inChampionshipMode = GameScene._inTimedMode = false;
         GameScene.Players.ForEach(p => p.Reset());
         TimeHelper.Paused = false;
         Multiplayer.CurrentMatch = null;
         Multiplayer.MatchIdToAutoPlay = null;
+        Project.Data = null; // a new run: the data asset as the project holds it
+        UnityEngine.SceneManagement.SceneManager.SceneLoadRequested = null;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // The hole scene's singleton and the game's static state (players, mode, current hole and score).
 public class GameScene : MonoBehaviour
@@ -38,16 +39,34 @@ public class GameScene : MonoBehaviour
     // Raised when a championship or timed course is finished.
     public static Action OnCompletedCourse;
 
+    // The mode the menu chose: static, so it lasts into the hole scenes (the scripts read it through the instance).
+    public static bool _inChampionshipMode;
+    public static bool _inTimedMode;
+
     public GameData GameData;
     public GameObject Flag;
-    public bool InChampionshipMode;
-    public bool InTimedMode;
+
+    public bool InChampionshipMode { get { return _inChampionshipMode; } set { _inChampionshipMode = value; } }
+    public bool InTimedMode { get { return _inTimedMode; } set { _inTimedMode = value; } }
 
     private Vector3 _teePosition;
 
     void Awake()
     {
         Instance = this;
+        // A hole's scene is found by its name among the courses' holes; the menu's is none and leaves the current hole.
+        string scene = SceneManager.GetActiveScene().name;
+        foreach (CourseData course in GameData.Courses)
+        {
+            int index = Array.FindIndex(course.Holes, h => h.Scene == scene);
+            if (index >= 0)
+            {
+                CurrentCourse = course;
+                CurrentHole = course.Holes[index];
+                HoleIndex = index;
+                SetCurrentScore(0);
+            }
+        }
     }
 
     void Start()
