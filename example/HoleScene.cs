@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 // The hole scene as Unity's scene and asset files would hold it: the terrain config and its prefabs, the game scene, the sun,
 // a generated terrain painted with a green (and a pond; optionally an out-of-bounds row and a tree), the out-of-bounds volume
-// under and round it, the ball on the tee, the cup,
+// under and round it, the ball on the tee, the cup (a trigger and a solid floor),
 // a windmill and a wind FX spawner, the player camera (with an intro spline if asked), the game UI (tutorial panels, popup),
 // an EventSystem and the in-game screen with its fields given objects (SceneFill) and its buttons wired.
 public class HoleScene
@@ -113,6 +113,11 @@ public class HoleScene
         trigger.isTrigger = true;
         trigger.radius = 0.08f;
         Cup = cup.AddComponent<GolfHole>();
+        GameObject bottom = new GameObject("CupBottom"); // the cup model's floor: a ball of radius 0.05 rests on it with its centre 0.3 under the rim
+        bottom.transform.SetParent(cup.transform, false);
+        BoxCollider floor = bottom.AddComponent<BoxCollider>();
+        floor.center = new Vector3(0f, -0.4f, 0f);
+        floor.size = new Vector3(0.16f, 0.1f, 0.16f);
         GameObject flag = new GameObject("Flag");
         flag.transform.SetParent(cup.transform, false);
         Scene.Flag = flag;

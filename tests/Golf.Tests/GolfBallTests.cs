@@ -260,17 +260,27 @@ public class GolfBallTests : GameTest
         Assert.Empty(Engine.Errors);
     }
 
-    [Fact]
-    public void PuttIntoTheCupHolesOut()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PuttOrFastShotIntoTheCupHolesOut(bool fast)
     {
         HoleScene hole = HoleScene.Load();
         GolfBall ball = hole.Ball;
         GolfHole won = null, postWon = null;
         GameScene.OnHoleWon = (cup, secret) => won = cup;
         GameScene.OnHolePostWon = cup => postWon = cup;
-        Shoot(ball, ToGreen);
-
-        ball.Launch(PuttToCup(hole), 0.5f, true, false, false);
+        MasterAudio.PlayedSounds.Clear();
+        if (fast)
+        {
+            ball.Launch(new Vector3(8.1f, 4.77f, 0f), 0.9f, false, false, false); // from the tee, straight in at 8 m/s
+        }
+        else
+        {
+            Shoot(ball, ToGreen);
+            MasterAudio.PlayedSounds.Clear();
+            ball.Launch(PuttToCup(hole), 0.5f, true, false, false);
+        }
         Assert.True(Project.RunUntil(() => ball.GotHole, 5f));
 
         Assert.Same(hole.Cup, won);
@@ -278,8 +288,12 @@ public class GolfBallTests : GameTest
         Assert.True(ball.InHole());
         Assert.False(ball.CanAim());
         Assert.False(ball.Renderer.enabled);
-        Vector3 cup = hole.Cup.transform.position;
-        Assert.Equal(new Vector3(cup.x, cup.y - 0.3f, cup.z), ball.transform.position);
+        Engine.Run(3f);
+        Vector3 cup = hole.Cup.transform.position, p = ball.transform.position;
+        Assert.Equal(cup.y - 0.3f, p.y, 2); // resting on the cup's bottom, not fallen through it out of bounds
+        Assert.InRange(p.DistanceXZ(cup), 0f, 0.03f);
+        Assert.Equal(0, GameScene.CurrentScore); // no penalty after holing out
+        Assert.Contains(fast ? "SFX_Ball_Enter_Hole_Fast" : "EnterHole", MasterAudio.PlayedSounds);
     }
 
     [Fact]
