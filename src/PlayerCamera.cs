@@ -1065,8 +1065,8 @@ public class PlayerCamera : GameObjectExt
             if (Input.GetMouseButtonUp(0) || (_inToggleAimMode && wasInToggleAimMode && (Input.GetButtonDown("PadA") || (_aimedWithTouch && Input.touchCount == 0)))) {
                 if (!hitBounds) {
                     if (_aimedWithTouch) {
-                        float timeFromNow = 0f;
-                        while (timeFromNow < 0.3f && _aimRatios.Count > 0) {
+                        float timeFromNow = 0.3f;
+                        while (timeFromNow >= 0.3f && _aimRatios.Count > 0) {
                             var ratio = _aimRatios.Dequeue();
                             timeFromNow = Time.time - ratio.Time;
                             if (timeFromNow < 0.3f) {
@@ -1099,7 +1099,7 @@ public class PlayerCamera : GameObjectExt
                             GameUI.Instance.SecondaryTutorialUI.CompleteTutorial(null);
                         }
 
-                        _lastRiskyShotWasPerfect = false;
+                        _lastRiskyShotWasPerfect = hasPowerShot && camShakeIntensity < 0.1f;
 
                         // risky shot control
                         if (!hasPowerShot) {

@@ -345,6 +345,10 @@ public class Terrain : MonoBehaviour
 		{
 			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab, transform.position, transform.rotation) as TerrainBlock;
 		}
+		else
+		{
+			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab) as TerrainBlock;
+		}
 
 		newTerrainBlock.Config = TerrainConfig;
 		newTerrainBlock.transform.parent = transform;
@@ -978,6 +982,12 @@ public class Terrain : MonoBehaviour
 
 		Vector2[] baseUVs = null;
 
+		//Terrain bounding rect starts at the first block
+		if(blocks.Length > 0)
+		{
+			_bounds = new Rect(blocks[0].transform.position.x, blocks[0].transform.position.z, 0, 0);
+		}
+
 		//First add specific cached data
 		foreach(TerrainBlock block in blocks)
 		{
@@ -1104,7 +1114,7 @@ public class Terrain : MonoBehaviour
 						waterBlock = waterBlock.OtherSplitBlock;
 					}
 
-					if(waterBlock.IsWater)
+					if(waterBlock.IsWater && waterBlock.TileIndex == tileIdx)
 					{
 						waterTile = waterBlock.TileIndex;
 
@@ -2294,8 +2304,7 @@ public class Terrain : MonoBehaviour
 
     private void OnQualitySettingChanged(QualitySettingData.Setting newSetting, QualitySettingData.QualityInfo info)
     {
-        WaterBlockReplacement waterBlock = GetComponentInChildren<WaterBlockReplacement>();
-        if(waterBlock != null)
+        foreach(WaterBlockReplacement waterBlock in GetComponentsInChildren<WaterBlockReplacement>())
         {
             GameObject replacement = QualitySettingData.GetQualityReplacement(waterBlock.Prefab) as GameObject;
             WaterBlockReplacement replacedWaterBlock = replacement.GetComponent<WaterBlockReplacement>();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (Unity's engine API): always in play mode; a data folder on disk.
+// Stand-in for UnityEngine.Application (Unity's engine API): in play mode unless the host says it is the editor out of play; a data folder on disk.
 using System;
 using System.IO;
 
@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static bool isPlaying { get { return true; } }
+        public static bool isPlaying { get; set; } = true;
 
         // The host can listen for the game asking to quit (Unity's Application.quitting).
         public static event Action quitting;

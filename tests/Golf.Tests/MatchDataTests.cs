@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -80,10 +82,15 @@ public class MatchDataTests : GameTest
         PlayTurn(pairMatch, 4);
         PlayTurn(waitingMatch, 5);
         broken.TakeTrun(new byte[] { 1, 2, 3 });
+        UM_TBM_Match other = _service.CreateMatch();
+        MemoryStream bytes = new MemoryStream();
+        new BinaryFormatter().Serialize(bytes, new List<int> { 4 }); // a record of another type
+        other.TakeTrun(bytes.ToArray());
 
         MatchData waiting = MatchData.Load(waitingMatch);
         Assert.Equal(new object[] { true, 1, 2 }, new object[] { waiting.WaitForOpponent, waiting.HoleInPlay, waiting.NextHoleToPlay });
         Assert.Null(MatchData.Load(broken));
+        Assert.Null(MatchData.Load(other));
         SignIn("player-2", "Bob");
         MatchData pair = MatchData.Load(pairMatch);
         Assert.Equal(new object[] { "2.1", 0, 4, 1, 0, true, 1, 1 }, new object[] { pair.Version, pair.Course, pair.PlayerData[0].Turns[0].Score,

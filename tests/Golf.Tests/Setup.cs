@@ -11,6 +11,7 @@ public abstract class GameTest
         Project.Setup();
         PlayerPrefs.DeleteAll();
         Engine.Errors.Clear();
+        Application.isPlaying = true;
         GameScene.InOnlineGame = false;
         GameScene.WatchingReplay = false;
         GameScene.InPassAndPlay = false;

@@ -127,6 +127,7 @@ public class TerrainTests : GameTest
     public void EditorCallsExpandAddMergeReshapeAndFindWater()
     {
         Terrain terrain = Generate(7);
+        Application.isPlaying = false; // the level editor's calls, out of play mode
         terrain.TileWidth = 14;
         terrain.ExpandTerrain(false, true, false, false);
         Assert.Equal(84, Blocks(terrain).Length);

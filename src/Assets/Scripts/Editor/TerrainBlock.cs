@@ -288,7 +288,7 @@ public class TerrainBlock : MonoBehaviour
                 }
                 else if (splitBlock.MeshHits.sharedMesh != null)
                 {
-                    splitBlock.Filter.sharedMesh = MeshHits.sharedMesh;
+                    splitBlock.Filter.sharedMesh = splitBlock.MeshHits.sharedMesh;
                 }
             }
 

@@ -472,7 +472,7 @@ public class GolfBall : MonoBehaviour
                 float s = _rigid.velocity.magnitude;
                 _rigid.velocity = MathHelper.Vector3Deflect(_rigid.velocity, dirToCenter);
                 _rigid.velocity = _rigid.velocity.normalized * s;
-                MasterAudio.PlaySound(BounceSound, MathHelper.InverseLerp(10f, 0f, _rigid.velocity.magnitude));
+                MasterAudio.PlaySound(BounceSound, MathHelper.InverseLerp(0f, 10f, _rigid.velocity.magnitude));
                 return true;
             }
             else
@@ -856,7 +856,7 @@ public class GolfBall : MonoBehaviour
             {
                 if (hits[i].normal.y > .3f)
                 {
-                    int layer = collider.gameObject.layer;
+                    int layer = hits[i].collider.gameObject.layer;
                     if (layer == LayerMask.NameToLayer("OutOfBounds"))
                     {
                         GameScene.Instance.GameData.OOB();

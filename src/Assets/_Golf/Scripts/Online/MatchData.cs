@@ -302,7 +302,7 @@ public class MatchData
 
         CourseData course = Course < GameScene.Instance.GameData.Courses.Length ? GameScene.Instance.GameData.Courses[Course] : null;
         GameScene.NumPlayers = Match.Participants.Count;
-        if (loadScene)
+        if (loadScene && course != null)
         {
             GameUI.Instance.LoadSceneWithFade(course.Holes[0].Scene, 0);
         }
@@ -421,6 +421,23 @@ public class MatchData
 
     }
 
+    // The data comes from the other player through the service: only the record's own types may be read from it.
+    private sealed class MatchDataBinder : SerializationBinder
+    {
+        private static readonly Type[] _types = { typeof(MatchData), typeof(MatchPlayerData), typeof(TurnData), typeof(ShotData),
+            typeof(ShotTimeData), typeof(InternalVector3), typeof(List<ShotData>), typeof(List<ShotTimeData>) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type type in _types)
+            {
+                if (type.FullName == typeName)
+                    return type;
+            }
+            throw new SerializationException("Unexpected type in match data: " + typeName);
+        }
+    }
+
     public static MatchData Load(UM_TBM_Match matchObj)
     {
         if (matchObj.Data != null && matchObj.Data.Length > 0)
@@ -428,6 +445,7 @@ public class MatchData
             Debug.Log("load data " + matchObj.Data.Length);
             MemoryStream ms = new MemoryStream();
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new MatchDataBinder();
             ms.Write(matchObj.Data, 0, matchObj.Data.Length);
             ms.Seek(0, SeekOrigin.Begin);
             try
