@@ -666,14 +666,14 @@ public class InGameView : View
 						if(GameScene.CurrentCourse.Holes[i] == GameScene.CurrentHole)
 						{
 							currentHoleIndex = i;
-							if(i < 9)
+							if(i < GameScene.HOLES_PER_MATCH)
 							{
 								currentTotalScore += playerInfo.ChampionshipScores[i];
 							}
 						}
 						else if(currentHoleIndex == -1)
 						{
-							if(i < 9)
+							if(i < GameScene.HOLES_PER_MATCH)
 							{
 								currentTotalScore += playerInfo.ChampionshipScores[i];
 							}

@@ -143,13 +143,13 @@ public class MatchData
         [NonSerialized]
         public PlayerInfo Player;
 
-        public TurnData[] Turns = new TurnData[9];
+        public TurnData[] Turns = new TurnData[GameScene.HOLES_PER_MATCH];
 
 		public string Extra = string.Empty;
 		
         public MatchPlayerData()
         {
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < GameScene.HOLES_PER_MATCH; i++)
                 Turns[i] = new TurnData();
         }
     }
