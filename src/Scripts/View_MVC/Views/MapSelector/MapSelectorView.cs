@@ -169,7 +169,7 @@ public class MapSelectorView : View
 	List<MPGameButton> _mpGameButtons = new List<MPGameButton>();
 
 	public Image[] OtherLanguageButtonIcons;
-	IEnumerator _courseLockedPromptCouroutine;
+	IEnumerator _courseLockedPromptCoroutine;
 	public Button ShowTouchesButton;
 	public Button HideTouchesButton;
 	public Button InfoBackButton;
@@ -223,7 +223,7 @@ public class MapSelectorView : View
 
 		UpdateCheatUnlockText();
 
-        Terrain[] arr = GameObject.FindObjectsOfType<Terrain>();
+        Terrain[] terrains = GameObject.FindObjectsOfType<Terrain>();
 
         SocialConfig.OnConnectionStatusEvent += OnConnectionStatusChanged;
 		MiscButton.gameObject.SetActive(false);
@@ -243,9 +243,9 @@ public class MapSelectorView : View
 
 		UpdateSecretHuntIcons();
 
-		for (int i = 0; i < arr.Length; i++)
+		for (int i = 0; i < terrains.Length; i++)
 		{
-			SceneSelection selector = arr[i].GetComponent<SceneSelection>();
+			SceneSelection selector = terrains[i].GetComponent<SceneSelection>();
 			if (selector != null)
 			{
 				//check if hole
@@ -292,7 +292,7 @@ public class MapSelectorView : View
 
 					CourseUI3D courseUI = Instantiate<CourseUI3D>(CourseUI3dPrefab);
 					_courseUI.Add(courseUI);
-					courseUI.name = "courseUI " + arr[i].name;
+					courseUI.name = "courseUI " + terrains[i].name;
 					courseUI.transform.SetParent(CourseUIParent.transform, false); 
 					courseUI.transform.localScale = Vector3.one;
 					UpdateCourseUIPos(courseUI);
@@ -738,10 +738,10 @@ public class MapSelectorView : View
 		int numStars = GameScene.Instance.GameData.GetNumStars();
 		if (numStars < selector.Course.StarsRequired && !GameScene.Instance.GameData.HasUnlockedAllByCheat)
 		{
-			StopGameCoroutine(_courseLockedPromptCouroutine);
+			StopGameCoroutine(_courseLockedPromptCoroutine);
 
 			CourseLockedText.text = string.Format(Localization.Get("LOC_Prompt_CourseLocked"), selector.Course.StarsRequired - numStars);
-			_courseLockedPromptCouroutine = StartGameCoroutine(ShowCourseLockedPrompt());
+			_courseLockedPromptCoroutine = StartGameCoroutine(ShowCourseLockedPrompt());
 			return;
 		}
 
@@ -1575,7 +1575,7 @@ public class MapSelectorView : View
 
 	private void SelectDotMenuItem(int index)
 	{
-		MenuCamera.Instance.SelectRestDataItem(index);
+		MenuCamera.Instance.SelectItem(index);
 	}
 
 	public void SetSelectedDotMenuItem(int index)
@@ -1681,7 +1681,7 @@ public class MapSelectorView : View
 		MPButton.gameObject.SetActive(true);
 		MPChooseCourse.SetActive(false);
 		GameScene.InPassAndPlay = false;
-		GameScene.InOnlineGame = GameScene.InPassAndPlay;
+		GameScene.InOnlineGame = false;
 	}
 
 	private void DismissMP()
@@ -1988,10 +1988,9 @@ public class MapSelectorView : View
 						return;
 					}
 					CourseData course = GameScene.Instance.GameData.Courses[match.Course];
-					int holeToPlay;
-					holeToPlay = match.NextHoleToPlay - 1;
+					int holeToPlay = match.NextHoleToPlay - 1;
 					//multiplayer can only be played for 9-hole courses.
-					if (holeToPlay < 9)
+					if (holeToPlay < GameScene.HOLES_PER_MATCH)
 					{
 						GameScene.InOnlineGame = true;
 						GameScene.InPassAndPlay = false;

@@ -41,7 +41,7 @@ public class MenuCamera : MonoBehaviour
             }
         }
         _blur = GetComponent<BlurOptimized>();
-        SelectRestDataItem(0);
+        SelectItem(0);
         transform.position = CurrentSelector.transform.position + Offset;
     }
 
@@ -71,7 +71,7 @@ public class MenuCamera : MonoBehaviour
         _focused = false;
     }
 
-    public void SelectRestDataItem(int index)
+    public void SelectItem(int index)
     {
         CurrentSelector = _items[index];
     }
