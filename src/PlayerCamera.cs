@@ -867,16 +867,12 @@ public class PlayerCamera : GameObjectExt
             }
             float useThisRatio = topTouch;
 
-            Vector3 horizTargetDir = CameraObj.transform.forward;
-            horizTargetDir.y = 0f;
-            horizTargetDir.Normalize();
+            Vector3 shotDirection = CameraObj.transform.forward;
+            shotDirection.y = 0f;
+            shotDirection.Normalize();
+            shotDirection.y = Mathf.Tan(Mathf.Deg2Rad * Mathf.Lerp(Ball.MinShootPitch, Ball.MaxShootPitch, useThisRatio));
 
-            Vector3 verticalOffset = CameraObj.transform.forward;
-            verticalOffset.y = 0f;
-            verticalOffset.Normalize();
-            verticalOffset.y = Mathf.Tan(Mathf.Deg2Rad * Mathf.Lerp(Ball.MinShootPitch, Ball.MaxShootPitch, useThisRatio));
-
-            verticalOffset.Normalize();
+            shotDirection.Normalize();
 
             float predictArcRatio = topTouch;
             float arcLinesRatio = 1f;
@@ -888,7 +884,7 @@ public class PlayerCamera : GameObjectExt
             float riskyShotStrength = 1f;
 
             if (GameScene.CurrentHole != null) {
-                verticalOffset.y *= GameScene.CurrentHole.PitchScalar;
+                shotDirection.y *= GameScene.CurrentHole.PitchScalar;
             }
 
             if (data != null) {
@@ -897,16 +893,16 @@ public class PlayerCamera : GameObjectExt
                 riskyShotInaccuracy = data.RiskyShotInaccuracyMultiplier;
                 riskyShotStrength = data.RiskyShotStrengthMultiplier;
                 arcLinesRatio *= data.PredictionArcRatio;
-                verticalOffset.y *= data.PitchMultiplier;
+                shotDirection.y *= data.PitchMultiplier;
 
                 if (data.StickToSurface) {
                     isPutt = true;
 
-                    if (verticalOffset.y == 0) {
+                    if (shotDirection.y == 0) {
                         puttSnap = 0.5f * (data.Material.dynamicFriction + Ball.Collider.material.dynamicFriction);
                     }
 
-                    verticalOffset.Normalize();
+                    shotDirection.Normalize();
                 }
             }
 
@@ -972,7 +968,6 @@ public class PlayerCamera : GameObjectExt
 
             float actualBallInaccuracy = BallEndInaccuracy * predictArcRatio;
             if (hasPowerShot) {
-                Color powerShotColor = Color.Lerp(Color.white, PredictionArcPowerShotColor, topTouch);
                 PredictionArc.startColor = PredictionArcPowerShotColor;
                 PredictionArc.endColor = PredictionArcPowerShotColor;
 
@@ -997,10 +992,10 @@ public class PlayerCamera : GameObjectExt
             }
             Vector3 finalPos, focusPos;
             if (isPutt) {
-                PredictPutt(Ball.Transform.position, verticalOffset * strength * arcLinesRatio, useThisRatio, puttSnap, out finalPos, out focusPos);
+                PredictPutt(Ball.Transform.position, shotDirection * strength * arcLinesRatio, useThisRatio, puttSnap, out finalPos, out focusPos);
                 PredictionArc.gameObject.SetActive(showPredictionArc);
             } else {
-                UpdateTrajectory(Ball.Transform.position, verticalOffset * strength * arcLinesRatio * 1.05f, useThisRatio, topTouch, out finalPos, out focusPos, false);
+                UpdateTrajectory(Ball.Transform.position, shotDirection * strength * arcLinesRatio * 1.05f, useThisRatio, topTouch, out finalPos, out focusPos, false);
             }
 
             nextPos.y = Ball.Transform.position.y;
@@ -1041,11 +1036,11 @@ public class PlayerCamera : GameObjectExt
                     float randomScalar = strengthScalar + Mathf.Lerp(-0.02f, 0.06f, perlinX) * powerShotInacc;
                     float yawRot = Mathf.Lerp(-5f, 5f, perlinZ) * powerShotInacc;
 
-                    verticalOffset = Quaternion.Euler(0f, yawRot, 0f) * verticalOffset;
+                    shotDirection = Quaternion.Euler(0f, yawRot, 0f) * shotDirection;
                     strength *= randomScalar;
-                    UpdateTrajectory(Ball.Transform.position, verticalOffset * strength * arcLinesRatio, useThisRatio, topTouch, out finalPos, out focusPos, showPredictionArc);
+                    UpdateTrajectory(Ball.Transform.position, shotDirection * strength * arcLinesRatio, useThisRatio, topTouch, out finalPos, out focusPos, showPredictionArc);
                 } else {
-                    UpdateTrajectory(Ball.Transform.position, verticalOffset * strength * arcLinesRatio * 1.05f, useThisRatio, topTouch, out finalPos, out focusPos, showPredictionArc);
+                    UpdateTrajectory(Ball.Transform.position, shotDirection * strength * arcLinesRatio * 1.05f, useThisRatio, topTouch, out finalPos, out focusPos, showPredictionArc);
                 }
             }
 
@@ -1105,7 +1100,7 @@ public class PlayerCamera : GameObjectExt
                         if (!hasPowerShot) {
                             float strengthTweak = 1.05f + UnityEngine.Random.Range(0f, 0.05f) * actualBallInaccuracy;
                             float rotTweak = UnityEngine.Random.Range(-2.5f, 2.5f) * actualBallInaccuracy;
-                            verticalOffset = Quaternion.Euler(0f, rotTweak, 0f) * verticalOffset;
+                            shotDirection = Quaternion.Euler(0f, rotTweak, 0f) * shotDirection;
                             strength *= strengthTweak;
                         }
 
@@ -1115,7 +1110,7 @@ public class PlayerCamera : GameObjectExt
                             strength *= RainObject.RainInstance.PuttingStrengthScalar;
                         }
 
-                        Ball.Launch((verticalOffset * strength), useThisRatio, isPutt, hasPowerShot, false);
+                        Ball.Launch((shotDirection * strength), useThisRatio, isPutt, hasPowerShot, false);
 
                         GameScene.Instance.GameData.DoShot(useThisRatio, hasPowerShot, isPutt, hasPowerShot && camShakeIntensity < 0.1f);
 
@@ -1373,14 +1368,13 @@ public class PlayerCamera : GameObjectExt
 
         float drag = Ball.RigidBody.drag;
         Vector3 currentPosition = initialPosition;
-        float totalTime = velocity.magnitude;
-        Vector3 normalizedVelocity = velocity.normalized;
-        float timePotential = (totalTime == 0f) ? 0f : (1.5f / totalTime);
-        timePotential *= Mathf.Lerp(0.15f, 1f, strengthRatio);
+        float speed = velocity.magnitude;
+        float timeStep = (speed == 0f) ? 0f : (1.5f / speed);
+        timeStep *= Mathf.Lerp(0.15f, 1f, strengthRatio);
 
         int mask = MiscHelper.GetLayerMask("Floor") | MiscHelper.GetLayerMask("OutOfBounds") | MiscHelper.GetLayerMask("Water") | MiscHelper.GetLayerMask("ReflectOnly") | MiscHelper.GetLayerMask("EditorOnly");
         bool hitImpact = false;
-        Vector3 forwardOffset = new Vector3(0f, 0.5f * gravity.y * timePotential * timePotential, 0f);
+        Vector3 gravityOffset = new Vector3(0f, 0.5f * gravity.y * timeStep * timeStep, 0f);
 
         bool hitFloor = false;
 
@@ -1395,11 +1389,11 @@ public class PlayerCamera : GameObjectExt
             }
 
             if (wind != null) {
-                float distTraveled = Mathf.Max(0f, currentPosition.y - initialPosition.y);
-                velocity += wind.GetResolvedWind(actualWind, distTraveled, timePotential);
+                float heightAboveLaunch = Mathf.Max(0f, currentPosition.y - initialPosition.y);
+                velocity += wind.GetResolvedWind(actualWind, heightAboveLaunch, timeStep);
             }
 
-            Vector3 nextPosition = currentPosition + velocity * timePotential + forwardOffset;
+            Vector3 nextPosition = currentPosition + velocity * timeStep + gravityOffset;
             Vector3 diff = nextPosition - currentPosition;
             RaycastHit hit;
             if (!hitImpact && Physics.Raycast(currentPosition, diff.normalized, out hit, diff.magnitude, mask))
@@ -1427,8 +1421,8 @@ public class PlayerCamera : GameObjectExt
                 focusPosition = Vector3.Lerp(currentPosition, nextPosition, ratio);
             }
             currentPosition = nextPosition;
-            velocity += gravity * timePotential;
-            velocity *= Mathf.Clamp01(1f - drag * timePotential);
+            velocity += gravity * timeStep;
+            velocity *= Mathf.Clamp01(1f - drag * timeStep);
         }
 
         if (!hitImpact)
