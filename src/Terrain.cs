@@ -108,7 +108,7 @@ public class Terrain : MonoBehaviour
                 if (!sceneSelection.Hole || (sceneSelection.Hole.Exists && sceneSelection.Hole.IsVisibleWhenHidden))
                 {
                     //Spawn the fake terrain.
-                    GameObject newTerrain = Instantiate(TerrainConfig.TerrainShadowMenuReplacement) as GameObject;
+                    GameObject newTerrain = Instantiate(TerrainConfig.TerrainShadowMenuReplacement);
                     if (sceneSelection.Course != null)
                     {
                         newTerrain.transform.position = transform.TransformPoint(new Vector3(3, 0, 3));
@@ -151,7 +151,6 @@ public class Terrain : MonoBehaviour
 
         //Build terrain!
         TerrainBlock[] blocks = transform.GetComponentsInChildren<TerrainBlock>();
-		Transform parent = transform;
 
 		Dictionary<IntPoint, TerrainBlock> blockLocs = BuildBlockLocs(blocks);
 
@@ -343,11 +342,11 @@ public class Terrain : MonoBehaviour
 		TerrainBlock newTerrainBlock = null;
 		if(Application.isPlaying)
 		{
-			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab, transform.position, transform.rotation) as TerrainBlock;
+			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab, transform.position, transform.rotation);
 		}
 		else
 		{
-			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab) as TerrainBlock;
+			newTerrainBlock = Instantiate(TerrainConfig.TerrainBlockPrefab);
 		}
 
 		newTerrainBlock.Config = TerrainConfig;
@@ -732,7 +731,7 @@ public class Terrain : MonoBehaviour
 
 		Mesh newMesh = new Mesh();
 		newMesh.name = oldBlock.name + "_b";
-		TerrainBlock newBlock = Instantiate(terrain.TerrainConfig.TerrainBlockPrefab, oldBlock.transform.position, oldBlock.transform.rotation) as TerrainBlock;
+		TerrainBlock newBlock = Instantiate(terrain.TerrainConfig.TerrainBlockPrefab, oldBlock.transform.position, oldBlock.transform.rotation);
 		newBlock.BlockX = oldBlock.BlockX;
 		newBlock.BlockZ = oldBlock.BlockZ;
 		newBlock.name = newMesh.name;
@@ -1474,7 +1473,7 @@ public class Terrain : MonoBehaviour
 
 				if(numVerts > 0)
 				{
-					WaterBlockReplacement water = Instantiate(waterPrefab) as WaterBlockReplacement;
+					WaterBlockReplacement water = Instantiate(waterPrefab);
 					water.transform.position = transform.position + new Vector3(0, 1.02f, 0);
 
 					water.Prefab = tile.Block.Replacement.gameObject;
@@ -2137,7 +2136,7 @@ public class Terrain : MonoBehaviour
 
 						if(!_surfaceGrassParticles.TryGetValue(data.GrassParticles, out grass))
 						{
-							grass = Instantiate(data.GrassParticles) as ParticleSystem;
+							grass = Instantiate(data.GrassParticles);
 
 							grass.transform.parent = transform;
 							grass.transform.localPosition = Vector3.zero;
@@ -2165,7 +2164,7 @@ public class Terrain : MonoBehaviour
 
 						if(foundWaterNeighbor && !_surfaceGrassParticlesReflective.TryGetValue(data.GrassParticles, out reflectiveGrass))
 						{
-							reflectiveGrass = Instantiate(data.GrassParticles) as ParticleSystem;
+							reflectiveGrass = Instantiate(data.GrassParticles);
 							reflectiveGrass.gameObject.name = "ReflectiveGrassParticles";
 							reflectiveGrass.gameObject.layer = LayerMask.NameToLayer("ReflectOnly");
 							
@@ -2309,7 +2308,7 @@ public class Terrain : MonoBehaviour
             GameObject replacement = QualitySettingData.GetQualityReplacement(waterBlock.Prefab) as GameObject;
             WaterBlockReplacement replacedWaterBlock = replacement.GetComponent<WaterBlockReplacement>();
 
-            WaterBlockReplacement water = Instantiate(replacedWaterBlock) as WaterBlockReplacement;
+            WaterBlockReplacement water = Instantiate(replacedWaterBlock);
             water.transform.position = waterBlock.transform.position;
 
             water.Prefab = waterBlock.Prefab;

@@ -25,7 +25,7 @@ public class TerrainConfig : MonoBehaviour
     {
         if (index >= 0 && index < TerrainTiles.Count)
         {
-            TerrainTile tile = TerrainTiles[index] as TerrainTile;
+            TerrainTile tile = TerrainTiles[index];
             if (tile == null)
                 return null;
             return tile.SurfaceData;
