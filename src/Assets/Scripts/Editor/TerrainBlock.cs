@@ -99,7 +99,7 @@ public class TerrainBlock : MonoBehaviour
             }
             if (Water == null)
             {
-                Water = (WaterBlock)Instantiate(waterBlock, transform.position, transform.rotation);
+                Water = Instantiate(waterBlock, transform.position, transform.rotation);
                 Water.transform.parent = transform;
                 Water.transform.localPosition = Vector3.zero;
                 Water.transform.localRotation = Quaternion.identity;
@@ -125,20 +125,20 @@ public class TerrainBlock : MonoBehaviour
         {
             if (Filter.sharedMesh.uv == null)
                 return;
-            Vector2 uvLast = Filter.sharedMesh.uv[0];
+            Vector2 uvMin = Filter.sharedMesh.uv[0];
             Vector2 uvMax = Filter.sharedMesh.uv[EdgeVertStartIdx - 1];
 
             baseUVs = Filter.sharedMesh.uv.Clone() as Vector2[];
             for (int i = 0; i < EdgeVertStartIdx; ++i)
             {
-                baseUVs[i] = new Vector2(Mathf.InverseLerp(uvLast.x, uvMax.x, baseUVs[i].x), Mathf.InverseLerp(uvLast.y, uvMax.y, baseUVs[i].y));
+                baseUVs[i] = new Vector2(Mathf.InverseLerp(uvMin.x, uvMax.x, baseUVs[i].x), Mathf.InverseLerp(uvMin.y, uvMax.y, baseUVs[i].y));
             }
 
-            uvLast = Filter.sharedMesh.uv[EdgeVertStartIdx];
+            uvMin = Filter.sharedMesh.uv[EdgeVertStartIdx];
             uvMax = Filter.sharedMesh.uv[baseUVs.Length - 1];
             for (int i = EdgeVertStartIdx; i < baseUVs.Length; ++i)
             {
-                baseUVs[i] = new Vector2(Mathf.InverseLerp(uvLast.x, uvMax.x, baseUVs[i].x), Mathf.InverseLerp(uvLast.y, uvMax.y, baseUVs[i].y));
+                baseUVs[i] = new Vector2(Mathf.InverseLerp(uvMin.x, uvMax.x, baseUVs[i].x), Mathf.InverseLerp(uvMin.y, uvMax.y, baseUVs[i].y));
             }
 
         }
@@ -161,7 +161,7 @@ public class TerrainBlock : MonoBehaviour
             baseUVs = BaseUVs;
         }
 
-        //  Lookup edge surface type.  We store edge info in the first EdgeVertStartIdx verts, but use distinct UV lookup for final 4 pfnverts.
+        //  Lookup edge surface type.  We store edge info in the first EdgeVertStartIdx verts, but use distinct UV lookup for final 4 verts.
         int edgeTerrainIndex = 0;
         for (int i = 0; i < Config.TerrainTiles.Count; i++)
         {
@@ -180,24 +180,24 @@ public class TerrainBlock : MonoBehaviour
         float heightDiv = (float)(Config.SourceTexture.height) / (float)(Config.TextureSourceHeight);
 
         //  Calculate tile stride in pixels.
-        int tileSrcWidth = (int)(widthDiv * (float)Config.TileWidth);
-        int tileSrcHeight = (int)(heightDiv * (float)Config.TileWidth);
+        int tileSrcWidth = (int)(widthDiv * Config.TileWidth);
+        int tileSrcHeight = (int)(heightDiv * Config.TileWidth);
 
         // Get num surface tiles per row in source texture.
-        int numTilesX = Mathf.FloorToInt((float)(Config.SourceTexture.width / tileSrcWidth));
+        int numTilesX = Mathf.FloorToInt(Config.SourceTexture.width / tileSrcWidth);
 
         //  Calculate tile uv width.
         float tileUVWidth = (float)tileSrcWidth / (float)Config.SourceTexture.width;
         float tileUVHeight = (float)tileSrcHeight / (float)Config.SourceTexture.height;
 
         //  The offset is 2 pixels to avoid overlapping texture pixels.
-        float uvWidth = ((float)(tileSrcWidth - 4f)) / (float)Config.SourceTexture.width;
+        float uvWidth = (tileSrcWidth - 4f) / (float)Config.SourceTexture.width;
 
         //  Calculate edge UV placement.
         float uvStart = edgeTerrainIndex % numTilesX * tileUVWidth;
         uvStart += 2f / (float)Config.SourceTexture.width;
 
-        float uvY = ((float)Mathf.FloorToInt((float)(edgeTerrainIndex / numTilesX)) * tileUVHeight);
+        float uvY = Mathf.FloorToInt(edgeTerrainIndex / numTilesX) * tileUVHeight;
         uvY = 1f - uvY - tileUVHeight;
 
         Rect edgeUVs = new Rect(uvStart, uvY, uvWidth, tileUVHeight);
@@ -210,7 +210,7 @@ public class TerrainBlock : MonoBehaviour
 
         //  Calculate tileUV values.
         uvStart = terrainIndex % numTilesX * tileUVWidth;
-        uvY = (float)Mathf.FloorToInt((float)(terrainIndex / numTilesX)) * tileUVHeight;
+        uvY = Mathf.FloorToInt(terrainIndex / numTilesX) * tileUVHeight;
 
         //  The offset is 2 pixels to avoid overlapping texture pixels.
         uvStart += 2f / (float)Config.SourceTexture.width;
@@ -218,7 +218,7 @@ public class TerrainBlock : MonoBehaviour
         uvY = 2f - uvY - tileUVHeight;
 
         //  We only need to stride by (EdgeSize -2) pixels since we need to share the edge texture pixels.
-        tileUVHeight = ((float)tileSrcHeight - 4f) / (float)Config.SourceTexture.height;
+        tileUVHeight = (tileSrcHeight - 4f) / (float)Config.SourceTexture.height;
 
         //  Create a rect for parsing.
         Rect tileUVs = new Rect(uvStart, uvY, uvWidth, tileUVHeight);
@@ -235,15 +235,15 @@ public class TerrainBlock : MonoBehaviour
     /// </summary>
     public void PatchBlock(Terrain terrain)
     {
-        WaterBlock waterBlocks = transform.GetComponentInChildren<WaterBlock>();
-        if (waterBlocks != null)
+        WaterBlock childWater = transform.GetComponentInChildren<WaterBlock>();
+        if (childWater != null)
         {
-            TerrainBlock waterBlock = waterBlocks.transform.parent.GetComponent<TerrainBlock>();
+            TerrainBlock waterBlock = childWater.transform.parent.GetComponent<TerrainBlock>();
             if (waterBlock != null)
             {
-                if (Water != waterBlocks)
+                if (Water != childWater)
                 {
-                    waterBlock.Water = waterBlocks;
+                    waterBlock.Water = childWater;
                 }
                 waterBlock.SurfaceType = TerrainTile.ETileType.Water;
 
@@ -251,7 +251,7 @@ public class TerrainBlock : MonoBehaviour
                 for (int i = 0; i < terrain.TerrainConfig.TerrainTiles.Count; i++)
                 {
                     TerrainTile tileIter = terrain.TerrainConfig.TerrainTiles[i];
-                    if (tileIter.TileType == TerrainTile.ETileType.Water && tileIter.Block.UID == waterBlocks.UID)
+                    if (tileIter.TileType == TerrainTile.ETileType.Water && tileIter.Block.UID == childWater.UID)
                     {
                         waterBlock.TileIndex = i;
                         break;
@@ -621,8 +621,8 @@ public class TerrainBlock : MonoBehaviour
         else
         {
             Vector3 checkPos = position + rotation * new Vector3(0.5f, 0f, 0.5f);
-            float extraRotation2 = -(SplitUpperCorner * 90) + 45f + extraRotation;
-            Quaternion quater = Quaternion.Euler(0f, extraRotation2, 0f);
+            float splitRotation = -(SplitUpperCorner * 90) + 45f + extraRotation;
+            Quaternion quater = Quaternion.Euler(0f, splitRotation, 0f);
             Vector3 diff = quater * Vector3.back;
             checkPos += diff * 0.15f;
 
@@ -637,7 +637,7 @@ public class TerrainBlock : MonoBehaviour
                 emitParams.startLifetime = float.MaxValue;
                 emitParams.startColor = _grassParticleSystem.startColor;
 
-                emitParams.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10), extraRotation2, 0f);
+                emitParams.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10), splitRotation, 0f);
                 if (UnityEngine.Random.value <= probability)
                 {
                     Particles.Emit(emitParams, 1);
@@ -650,9 +650,9 @@ public class TerrainBlock : MonoBehaviour
 
                 emitParams.startSize *= 0.75f;
 
-                quater = Quaternion.Euler(0f, extraRotation2 + 45f, 0f);
+                quater = Quaternion.Euler(0f, splitRotation + 45f, 0f);
                 Vector3 diagDiff1 = quater * Vector3.back;
-                quater = Quaternion.Euler(0f, extraRotation2 - 45f, 0f);
+                quater = Quaternion.Euler(0f, splitRotation - 45f, 0f);
                 Vector3 diagDiff2 = quater * Vector3.back;
 
                 if (UnityEngine.Random.value <= probability)
