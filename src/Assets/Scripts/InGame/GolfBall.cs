@@ -678,7 +678,7 @@ public class GolfBall : MonoBehaviour
             int layer = collisionInfo.collider.gameObject.layer;
             if (layer == LayerMask.NameToLayer("Water"))
             {
-                if (!_isReplay || LastShot.HitWater(System.Convert.ToInt32(LastShot.Event)))
+                if (!_isReplay || LastShot.HitWater(LastShot.Event))
                 {
                     AddShotTimeData();
                     StartCoroutine(FallIntoWater());
@@ -894,7 +894,7 @@ public class GolfBall : MonoBehaviour
             AddShotTimeData();
         }
 
-        bool _lastRest = _atRest;//Don't hammer events if we're already at rest
+        bool wasAtRest = _atRest;//Don't hammer events if we're already at rest
         _atRest = true;
         _rigid.Sleep();
 
@@ -945,7 +945,7 @@ public class GolfBall : MonoBehaviour
             if (_currentBlock != null)
             {
                 //Do stat collection
-                if (_lastRest != _atRest)
+                if (wasAtRest != _atRest)
                 {
                     GameScene.Instance.GameData.LandOnSurface(_currentBlock.SurfaceType);
                     if (_currentBlock.SurfaceType == TerrainTile.ETileType.CutGrass)
@@ -1042,8 +1042,8 @@ public class GolfBall : MonoBehaviour
             else
             {
                 _isReplay = false;
-                int shotEvent = System.Convert.ToInt32(LastShot.Event);
-                if (shotEvent == 1) //Hole
+                int shotEvent = LastShot.Event;
+                if (shotEvent == (int)EventType.HAS_HOLE)
                 {
                     GolfHole[] holes = FindObjectsOfType<GolfHole>();
                     foreach (var hole in holes)
@@ -1071,7 +1071,7 @@ public class GolfBall : MonoBehaviour
                         StartCoroutine(FallIntoWater());
                     }
                 }
-                else if(shotEvent == 3)//OOB
+                else if(shotEvent == (int)EventType.OUT_OF_BOUNDS)
                 {
                     StartCoroutine(DoOutOfBounds(false));
                 }
@@ -1171,7 +1171,7 @@ public class GolfBall : MonoBehaviour
                     shootFx = terrain.GetShootFxForSurface(_currentBlock.TileIndex);
                     if (_waterShootFX == null)
                     {
-                        _waterShootFX = (ParticleSystem)GameObject.Instantiate(WaterShootFX);
+                        _waterShootFX = GameObject.Instantiate(WaterShootFX);
                     }
                     if (_waterShootFX != null)
                     {
@@ -1218,8 +1218,7 @@ public class GolfBall : MonoBehaviour
 
     public bool CanAim()
     {
-        bool rest = _rigid.IsSleeping();
-        return rest && !_inWater && !_outOfBounds && _hole == null;
+        return _rigid.IsSleeping() && !_inWater && !_outOfBounds && _hole == null;
     }
 
     public void ResetBallToLaunchPos()
